@@ -1,0 +1,118 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Windows;
+using Microsoft.Office.Interop.Outlook;
+using ObdaDor.OutlookAddin.Util;
+
+
+namespace ObdaDor.OutlookAddin.Appointment
+{
+    public class AppointmentTime
+    {
+        public string UserTimezoneId { get; private set; }
+        public string StartTime { get; private set; }
+        public string EndTime { get; private set; }
+        public bool IsExceededMeetingLimit { get; private set; }
+
+        public AppointmentTime(AppointmentItem appointmenItem)
+        {
+            SetAppointmentTime(appointmenItem);
+        }
+
+        private void SetAppointmentTime(AppointmentItem appointmenItem)
+        {
+            try
+            {
+                // Duration is in minutes, so the limit of 360 is six hours; the warning appears
+                // here, before any time is formatted.
+                IsExceededMeetingLimit = CheckMeetingDuration(appointmenItem.Duration);
+
+                // Clears cached zone data so a time-zone change made while the add-in is running
+                // is picked up.
+                TimeZoneInfo.ClearCachedData();
+                UserTimezoneId = TimeZoneInfo.Local.StandardName;
+
+                //the pattern describing the time zone offset
+                var regex = new Regex(@"(\+|-)?\d+\:\d+");
+                // Takes the "+hh:mm" part of the zone display name and drops the colon, e.g.
+                // "(UTC+02:00) ..." gives "+0200"; with no match the result is empty and int.Parse
+                // below throws into the catch.
+                var offset = regex.Match(appointmenItem.StartTimeZone.Name).Value.Replace(@":", "");
+                var endOffset = regex.Match(appointmenItem.EndTimeZone.Name).Value.Replace(@":", "");
+
+                // Both offsets are shifted by the start zone's daylight state at the start time,
+                // even the end offset.
+                offset = this.FormatToDaylightSavingTime(appointmenItem, offset);
+                endOffset = this.FormatToDaylightSavingTime(appointmenItem, endOffset);
+
+                var endTime = appointmenItem.EndInEndTimeZone;
+
+                var offsetLocalNumber = int.Parse(offset);
+                var endOffsetLocalNumber = int.Parse(endOffset);
+
+                if (offsetLocalNumber == endOffsetLocalNumber)
+                {
+                    UserTimezoneId = appointmenItem.StartTimeZone.ID;
+                }
+
+                // When start and end zones differ, the end is converted into the start zone and
+                // gets the start offset, so both strings share one offset.
+                if (offsetLocalNumber != endOffsetLocalNumber)
+                {
+                    UserTimezoneId = appointmenItem.StartTimeZone.ID;
+                    endOffset = offset;
+                    endTime = TimeZoneInfo.ConvertTime(appointmenItem.EndInEndTimeZone,
+                        TimeZoneInfo.FindSystemTimeZoneById(UserTimezoneId));
+                }
+
+                var startTimeString = appointmenItem.StartInStartTimeZone.ToString("HH:mm:ss");
+                // The year comes from the start-zone time but the month and day from Start, and
+                // neither is zero-padded, e.g. "2024-3-5".
+                var startDateString = appointmenItem.StartInStartTimeZone.Year + @"-" +
+                                      appointmenItem.Start.Month + @"-" + appointmenItem.Start.Day;
+
+                var endTimeString = endTime.ToString("HH:mm:ss");
+                var endDateString = endTime.Year + @"-" +
+                                    appointmenItem.End.Month + @"-" + appointmenItem.End.Day;
+
+                StartTime = startDateString + @" " + startTimeString + @" " + offset;
+                EndTime = endDateString + @" " + endTimeString + @" " + endOffset;
+
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Error(@"AppointmentTime: " + ex);
+            }
+        }
+
+        /// <summary>
+        /// Adds one hour in hhmm form during daylight saving, e.g. "+0200" gives "+0300" and
+        /// "-0500" gives "-0400"; the format keeps four digits and the sign.
+        /// </summary>
+        private string FormatToDaylightSavingTime(AppointmentItem appointmenItem, string timeZone)
+        {
+            var startTimeZone = TimeZoneInfo.FindSystemTimeZoneById(appointmenItem.StartTimeZone.ID);
+            bool isDaylightSaving = startTimeZone.IsDaylightSavingTime(appointmenItem.StartInStartTimeZone);
+
+            if (isDaylightSaving)
+            {
+                int offset = int.Parse(timeZone);
+                offset = offset + 100;
+                return offset.ToString("+0000;-0000");
+            }
+
+            return timeZone;
+        }
+
+        private bool CheckMeetingDuration(int duration)
+        {
+            if (duration > 360)
+            {
+                MessageBox.Show("ObdaDor scheduled meetings are limited to 6 hours in duration.", "ObdaDor Meeting", MessageBoxButton.OK);
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using ObdaDor.OutlookAddin.Util;
+using Microsoft.Office.Tools;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Outlook;
+namespace ObdaDor.OutlookAddin
+{
+    /// <summary>
+    /// Holds the three side panes of one inspector window and creates, closes and resizes them.
+    /// </summary>
+    public class InspectorWrapper
+    {
+        private CustomTaskPane _addTemplateTaskPane;
+        private CustomTaskPane _createLinkTaskPane;
+        public CustomTaskPane _selectCompanyTaskPane;
+        private Inspector inspector;
+
+        /// <summary>
+        /// Heights are given in logical pixels and scaled by DPI before use; a null pane is
+        /// ignored.
+        /// </summary>
+        private void ResizeCustomTaskPane(CustomTaskPane taskPane, bool isExpanded, int collapsedHeight, int expandedHeight)
+        {
+
+            if (taskPane != null)
+            {
+                expandedHeight = UiUtilities.ScaleByDpi(expandedHeight);
+                collapsedHeight = UiUtilities.ScaleByDpi(collapsedHeight);
+                taskPane.Height = (isExpanded) ? expandedHeight : collapsedHeight;
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the three ribbon buttons so their state follows pane visibility.
+        /// </summary>
+        private void taskPane_VisibleChanged(object sender, System.EventArgs e) 
+        {
+            Globals.ThisAddIn.MRibbonUi.InvalidateControl("addTemplate");
+            Globals.ThisAddIn.MRibbonUi.InvalidateControl("createLink");
+            Globals.ThisAddIn.MRibbonUi.InvalidateControl("selectCompany");
+        }
+
+        /// <summary>
+        /// Close order: hide the WPF content, hide the pane, remove it from the add-in's
+        /// collection, unhook the event, then dispose and clear it, so the Is...Visible methods
+        /// return false afterwards.
+        /// </summary>
+        public void CloseAddTemplateTaskPane()
+        {
+            if (_addTemplateTaskPane != null)
+            {
+                ((IEmbeddedWpf)_addTemplateTaskPane.Control).HideWpf();
+                _addTemplateTaskPane.Visible = false;
+                Globals.ThisAddIn.CustomTaskPanes.Remove(_addTemplateTaskPane);
+                _addTemplateTaskPane.VisibleChanged -= taskPane_VisibleChanged;
+                _addTemplateTaskPane.Dispose();
+                _addTemplateTaskPane = null;
+            }
+        }
+
+        public bool IsAddTemplateTaskPaneVisible()
+        {
+            return _addTemplateTaskPane == null ? false : _addTemplateTaskPane.Visible;
+        }
+
+        public void ResizeAddTemplateTaskPane(bool isExpanded)
+        {            
+            // Collapsed height is 160, larger than the 130 used for the other panes.
+            ResizeCustomTaskPane(_addTemplateTaskPane, isExpanded, 160, Constants.AddTemplateInitialHeight);
+        }
+
+        public void CloseCreateLinkTaskPane()
+        {
+            if (_createLinkTaskPane != null)
+            {
+                ((IEmbeddedWpf)_createLinkTaskPane.Control).HideWpf();
+                _createLinkTaskPane.Visible = false;
+                Globals.ThisAddIn.CustomTaskPanes.Remove(_createLinkTaskPane);
+                _createLinkTaskPane.VisibleChanged -= taskPane_VisibleChanged;
+                _createLinkTaskPane.Dispose();
+                _createLinkTaskPane = null;
+            }
+        }
+
+        public bool IsCreateLinkTaskPaneVisible()
+        {
+            return _createLinkTaskPane == null ? false : _createLinkTaskPane.Visible;
+        }
+
+        public void ResizeCreateLinkTaskPane(bool isExpanded)
+        {           
+            ResizeCustomTaskPane(_createLinkTaskPane, isExpanded, 130, Constants.CreateLinkInitialHeight);
+        }
+
+        public void CloseSelectCompanyTaskPane()
+        {
+            if (_selectCompanyTaskPane != null)
+            {
+                ((IEmbeddedWpf)_selectCompanyTaskPane.Control).HideWpf();
+                _selectCompanyTaskPane.Visible = false;                
+                Globals.ThisAddIn.CustomTaskPanes.Remove(_selectCompanyTaskPane);
+                _selectCompanyTaskPane.VisibleChanged -= taskPane_VisibleChanged;
+                _selectCompanyTaskPane.Dispose();
+                _selectCompanyTaskPane = null;
+            }
+        }
+
+        public bool IsSelectCompanyTaskPaneVisible()
+        {
+            return _selectCompanyTaskPane == null ? false : _selectCompanyTaskPane.Visible;
+        }
+
+        public void ResizeSelectCompanyTaskPane(bool isExpanded)
+        {           
+            ResizeCustomTaskPane(_selectCompanyTaskPane, isExpanded, 130, Constants.SelectCompanyInitialHeight);
+        }
+
+        
+
+    }
+}

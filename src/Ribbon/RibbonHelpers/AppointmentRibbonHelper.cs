@@ -1,0 +1,59 @@
+using ObdaDor.OutlookAddin.Appointment;
+using ObdaDor.OutlookAddin.Util;
+using Microsoft.Office.Interop.Outlook;
+using System;
+
+namespace ObdaDor.OutlookAddin.Ribbon.RibbonHelpers
+{
+    public class AppointmentRibbonHelper
+    {
+        /// <summary>
+        /// Empties the body and location, drops the stored meeting info and refreshes the
+        /// add-meeting control; an error is logged, not thrown.
+        /// </summary>
+        public void ClearMeetingItemInfo(Microsoft.Office.Interop.Outlook.AppointmentItem appointmentItem)
+        {
+            try
+            {
+                appointmentItem.Body = string.Empty;
+                appointmentItem.Location = string.Empty;
+                RemoveAppointmentItem(appointmentItem);
+                AppointmentUtils.InvalidateAddMeetingCtrl();
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Error("Can't clear created meeting info: " + ex);
+            }
+        }
+
+        /// <summary>
+        /// For a meeting request, the stored info is keyed by its associated appointment, so that
+        /// appointment is fetched without creating one.
+        /// </summary>
+        public void AppointmentItem_Close()
+        {
+            Inspector insp = Globals.ThisAddIn.Application.ActiveInspector();
+            if (insp.CurrentItem is AppointmentItem)
+            {
+                AppointmentItem mailItem = insp.CurrentItem as AppointmentItem;
+                RemoveAppointmentItem(mailItem);
+            }
+            else if (insp.CurrentItem is MeetingItem)
+            {
+                MeetingItem meetingItem = insp.CurrentItem as MeetingItem;
+                RemoveAppointmentItem(meetingItem.GetAssociatedAppointment(false));
+            }
+        }        
+
+        private void RemoveAppointmentItem(AppointmentItem appointmentItem)
+        {
+            bool addedNow;
+            // Entries in ObdaDorMeetingInfo are keyed by the generated id as a string.
+            long id = Globals.ThisAddIn.ObjGenerator.GetId(appointmentItem, out addedNow);
+            if (Globals.ThisAddIn.ObdaDorMeetingInfo.ContainsKey(id.ToString()))
+            {
+                Globals.ThisAddIn.ObdaDorMeetingInfo.Remove(id.ToString());
+            }
+        }
+    }
+}
