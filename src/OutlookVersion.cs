@@ -1,0 +1,10 @@
+namespace ObdaDor.OutlookAddin
+{
+    public enum OutlookVersion
+    {
+        Outlook2007,
+        Outlook2010,
+        Outlook2013,
+        Unknown
+    }
+}
