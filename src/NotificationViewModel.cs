@@ -1,4 +1,5 @@
 using ObdaDor.Outlookaddin;
+using ObdaDor.OutlookAddin.Entities.Proto;
 using ObdaDor.OutlookAddin.ViewModels;
 using System;
 using System.Diagnostics;

@@ -16,7 +16,7 @@ namespace ObdaDor.OutlookAddin
 			return task.IsFaulted;
 		}
 
-		public static bool HandledError(Task task, string context = null)
+		public static bool HandledError(this Task task, string context = null)
 		{
 			if (task.IsFaulted)
 			{

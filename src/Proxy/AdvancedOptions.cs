@@ -1,4 +1,3 @@
-using ObdaDor.OutlookAddin.Proxy.ConnectionStatus.Result;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,13 +42,26 @@ namespace ObdaDor.OutlookAddin.Proxy
         public string InviteVID { get; private set; }
 
         /// <summary>
+        /// Takes the options chosen in the sharing panel; an option that is switched off is sent
+        /// as null.
+        /// </summary>
+        public AdvancedOptions(Controls.AdvancedSettingsControlViewModel options)
+            : this(options.IsSendAlertsSelected, options.IsPushAlertsSelected,
+                options.IsForwardingSelected ? options.SelectedForwardingOption?.Id : null,
+                options.IsDownloadSelected ? options.SelectedDownloadOption.Id : null, options.DownloadOriginalFormat,
+                options.IsExpirationSelected ? int.Parse(options.SelectedExpirationOption.Id) : (int?)null,
+                options.IsAllowFeedbackSelected, options.IsDontAllowForwardsSelected, options.InviteVID)
+        {
+        }
+
+        /// <summary>
         /// Builds options from user settings; the settings' lead form maps to
-        /// RequireContactInfoWhenForwarding, ExpireInDays to the expiry and PreventForwards to
-        /// DontAllowForwards. InviteVID is always null here.
+        /// RequireContactInfoWhenForwarding, ExpireInDays to the expiry (-1, saved when expiry is
+        /// off, to none) and PreventForwards to DontAllowForwards. InviteVID is always null here.
         /// </summary>
         internal static AdvancedOptions From(ObdaDor.OutlookAddin.Properties.Settings userSettings)
         {
-            return new AdvancedOptions(userSettings.SendViewAlerts, userSettings.PushViewAlerts, userSettings.LeadForm, userSettings.DownloadOption, userSettings.DownloadOriginalFormat, userSettings.ExpireInDays, userSettings.Feedback, userSettings.PreventForwards, null);
+            return new AdvancedOptions(userSettings.SendViewAlerts, userSettings.PushViewAlerts, userSettings.LeadForm, userSettings.DownloadOption, userSettings.DownloadOriginalFormat, userSettings.ExpireInDays == -1 ? (int?)null : userSettings.ExpireInDays, userSettings.Feedback, userSettings.PreventForwards, null);
         }
     }
 

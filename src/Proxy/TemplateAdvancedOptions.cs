@@ -1,4 +1,3 @@
-using ObdaDor.OutlookAddin.Proxy.ConnectionStatus.Result;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

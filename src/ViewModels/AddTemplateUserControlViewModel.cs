@@ -51,7 +51,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             var mailItem = Globals.ThisAddIn.CurrentMailItem ?? Globals.ThisAddIn.CurrentInlineMailItem;
             if (mailItem != null)
             {
-                var settings = new AdvancedOptions(Globals.ThisAddIn.Settings.UserSettings);
+                var settings = AdvancedOptions.From(Globals.ThisAddIn.Settings.UserSettings);
                 AdvancedOptionsVm.SetToDefaults(settings);
             }
         }

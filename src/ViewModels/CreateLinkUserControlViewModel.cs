@@ -25,7 +25,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             };
             // Options start from the saved user settings, so each new pane opens with the user's
             // current defaults rather than blank choices.
-            var options = new AdvancedOptions(Globals.ThisAddIn.Settings.UserSettings);
+            var options = AdvancedOptions.From(Globals.ThisAddIn.Settings.UserSettings);
             AdvancedOptionsViewModel.SetToDefaults(options);
 
             SelectPresentationViewModel = new SelectPresentationViewModel();

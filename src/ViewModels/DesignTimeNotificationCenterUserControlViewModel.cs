@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ObdaDor.OutlookAddin.Entities.Proto;
 
 namespace ObdaDor.OutlookAddin.ViewModels
 {

@@ -1,4 +1,5 @@
 using ObdaDor.Outlookaddin;
+using ObdaDor.OutlookAddin.Entities.Proto;
 using ObdaDor.OutlookAddin.Proxy;
 using ObdaDor.OutlookAddin.Util;
 using System;

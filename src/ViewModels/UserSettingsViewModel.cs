@@ -14,7 +14,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
     /// </summary>
     public class UserSettingsViewModel : BaseViewModel
     {
-        public UserSettingsViewModel(Action closeWindow, ICredentialCache credentialCache, Settings userSettings)
+        public UserSettingsViewModel(Action closeWindow, ICredentialCache credentialCache, Properties.Settings userSettings)
         {
             _email = "";
             IsSingleSignOnConnected = false;
@@ -72,7 +72,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
         }
 
         private readonly ICredentialCache _credentialCache;
-        private readonly Settings _userSettings;
+        private readonly Properties.Settings _userSettings;
         private bool _isReconnecting;
         private bool _isUpdateAvailable;
         private string _newInstallerUri;
@@ -227,7 +227,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
         private void LoadCurrentSettings()
         {
-            var options = new AdvancedOptions(_userSettings);
+            var options = AdvancedOptions.From(_userSettings);
             OpensAndClicksTracked = _userSettings.Track;
             LogEmailToCrm = _userSettings.LogToCrm;
             PreventTnef = _userSettings.PreventTnef;
