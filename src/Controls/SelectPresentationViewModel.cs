@@ -244,7 +244,7 @@ namespace ObdaDor.OutlookAddin.Controls
 
                 var uploadId = Guid.NewGuid().ToString();
                 var endpoint = new Uri(Globals.ThisAddIn.Settings.ObdaDorApiEndpoint);
-                var uploadHostUri = new UriBuilder(endpoint.Scheme, uploadHost.Result).ToString();
+                var uploadHostUri = new UriBuilder(endpoint.Scheme, uploadHost.Result, endpoint.Port).ToString();
                 var fileProxy = new ObdaDorFileProxy(uploadHostUri, Globals.ThisAddIn.CredentialCache, BaseRequestParameters.GetBaseRequestParameters(Globals.ThisAddIn.Settings));
 
                 // uploadId is generated on the client and is used again to poll the status of this
