@@ -14,6 +14,56 @@ namespace ObdaDor.OutlookAddin
         public CustomTaskPane _selectCompanyTaskPane;
         private Inspector inspector;
 
+        public InspectorWrapper(Inspector inspector)
+        {
+            this.inspector = inspector;
+            ((InspectorEvents_10_Event)this.inspector).Close += Inspector_Close;
+        }
+
+        /// <summary>
+        /// Closing the inspector drops its meeting info, its panes and its wrapper.
+        /// </summary>
+        private void Inspector_Close()
+        {
+            if (inspector.CurrentItem is AppointmentItem || inspector.CurrentItem is MeetingItem)
+            {
+                new Ribbon.RibbonHelpers.AppointmentRibbonHelper().AppointmentItem_Close();
+            }
+            CloseAddTemplateTaskPane();
+            CloseCreateLinkTaskPane();
+            CloseSelectCompanyTaskPane();
+            ((InspectorEvents_10_Event)inspector).Close -= Inspector_Close;
+            Globals.ThisAddIn.InspectorWrappers.Remove(inspector);
+        }
+
+        /// <summary>
+        /// Each pane is docked at the top of this inspector at its scaled initial height.
+        /// </summary>
+        public void CreateAddTemplateTaskPane()
+        {
+            _addTemplateTaskPane = CreateTaskPane(new ObdaDor.Outlookaddin.AddTemplateUserControl(), "Add Template", Constants.AddTemplateInitialHeight);
+        }
+
+        public void CreateCreateLinkTaskPane()
+        {
+            _createLinkTaskPane = CreateTaskPane(new ObdaDor.Outlookaddin.CreateLinkUserControl(), "Create Link", Constants.CreateLinkInitialHeight);
+        }
+
+        public void CreateSelectCompanyTaskPane()
+        {
+            _selectCompanyTaskPane = CreateTaskPane(new ObdaDor.Outlookaddin.SelectCompanyUserControl(), "Select Company", Constants.SelectCompanyInitialHeight);
+        }
+
+        private CustomTaskPane CreateTaskPane(UserControl control, string title, int initialHeight)
+        {
+            var taskPane = Globals.ThisAddIn.CustomTaskPanes.Add(control, title, inspector);
+            taskPane.DockPosition = Microsoft.Office.Core.MsoCTPDockPosition.msoCTPDockPositionTop;
+            taskPane.Height = UiUtilities.ScaleByDpi(initialHeight);
+            taskPane.VisibleChanged += taskPane_VisibleChanged;
+            taskPane.Visible = true;
+            return taskPane;
+        }
+
         /// <summary>
         /// Heights are given in logical pixels and scaled by DPI before use; a null pane is
         /// ignored.

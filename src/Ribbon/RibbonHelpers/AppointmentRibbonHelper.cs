@@ -8,6 +8,33 @@ namespace ObdaDor.OutlookAddin.Ribbon.RibbonHelpers
     public class AppointmentRibbonHelper
     {
         /// <summary>
+        /// Asks the service for the meeting info, writes it into the appointment (the ribbon's
+        /// or a new one) and keeps the model under the appointment's generated id. The handler
+        /// address is invited so the meeting is known as an ObdaDor meeting.
+        /// </summary>
+        public void AddObdaDorMeeting(Microsoft.Office.Core.IRibbonControl control)
+        {
+            AppointmentItem appointmentItem = AppointmentUtils.GetAppointmentItem(control);
+            if (appointmentItem == null)
+            {
+                return;
+            }
+            var meetingModel = new AddMeetingModel();
+            if (!meetingModel.AddMeetingInfo(appointmentItem))
+            {
+                return;
+            }
+            if (!string.IsNullOrEmpty(meetingModel.ObdaDorEmail))
+            {
+                appointmentItem.Recipients.Add(meetingModel.ObdaDorEmail);
+            }
+            bool addedNow;
+            long id = Globals.ThisAddIn.ObjGenerator.GetId(appointmentItem, out addedNow);
+            Globals.ThisAddIn.ObdaDorMeetingInfo[id.ToString()] = meetingModel;
+            AppointmentUtils.InvalidateAddMeetingCtrl();
+        }
+
+        /// <summary>
         /// Empties the body and location, drops the stored meeting info and refreshes the
         /// add-meeting control; an error is logged, not thrown.
         /// </summary>
