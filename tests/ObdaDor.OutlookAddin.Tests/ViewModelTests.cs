@@ -36,13 +36,17 @@ namespace ObdaDor.OutlookAddin.Tests
             Document document = _fixture.Outlook.ActiveInspector().WordEditor;
             document.Application.Selection.SetRange(8, 12);
 
+            var ribbonUi = new RibbonUI();
+            new ObdaDorRibbon().Ribbon_Load(ribbonUi);
             var viewModel = new CreateLinkUserControlViewModel();
             asset.IsSelected = true;
             viewModel.SelectPresentationViewModel.SelectedPresentations.Add(asset);
             viewModel.InsertLinkCommand.Execute(null);
 
-            Assert.True(SpinWait.SpinUntil(() => mail.GetPreviewLinks().Any(), TimeSpan.FromSeconds(10)));
+            // Refreshing the CRM button is the last step before the pane closes.
+            Assert.True(SpinWait.SpinUntil(() => ribbonUi.InvalidatedControls.Contains("crm"), TimeSpan.FromSeconds(10)));
             var hyperlink = document.Hyperlinks[1];
+            Assert.Contains("/p/" + mail.GetPreviewLinks().Single(), hyperlink.Address);
             Assert.Equal("deck", hyperlink.TextToDisplay);
             Assert.Contains("deckVID=" + asset.PresentationId, hyperlink.Address);
             Assert.DoesNotContain("deckVID[]=", hyperlink.Address);
