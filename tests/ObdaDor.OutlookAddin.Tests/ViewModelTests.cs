@@ -56,6 +56,30 @@ namespace ObdaDor.OutlookAddin.Tests
         }
 
         [Fact]
+        public void RemovingTheCompanyClearsItFromTheMailAndTheSendRequest()
+        {
+            var mail = (MailItem)_fixture.Outlook.CreateItem(OlItemType.olMailItem);
+            mail.Display();
+            mail.SetCompany("Acme", "C-1", "Opportunity: Q3 Deal");
+            mail.SendCompanyInfo("YES");
+
+            try
+            {
+                new SelectCompanyUserControlViewModel().CancelCommand.Execute(null);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // Closing the pane afterwards needs WPF, which Mono lacks.
+            }
+
+            Assert.False(mail.GetSendCompanyInfo());
+            Assert.Equal("", mail.GetCompanyName());
+            var request = Globals.ThisAddIn.GetRecordEmailParameters(mail);
+            Assert.DoesNotContain(request, p => p.Key == "company_name" || p.Key == "company_id");
+            mail.Close(OlInspectorClose.olDiscard);
+        }
+
+        [Fact]
         public void SettingsAreSavedAndAnExpiryThatIsOffLoadsAsOff()
         {
             var userSettings = Globals.ThisAddIn.Settings.UserSettings;
