@@ -116,7 +116,7 @@ namespace ObdaDor.OutlookAddin
 
             _baseRequestParameters = BaseRequestParameters.GetBaseRequestParameters(Settings);
             CredentialCache = new CredentialCache(Settings.ObdaDorApiEndpoint,
-                new AuthObdaDorProxy(Settings.ObdaDorApiEndpoint, BaseRequestParameters.GetBaseRequestParameters(Settings)),
+                new AuthObdaDorProxy(Settings.ObdaDorApiEndpoint, _baseRequestParameters),
                 new CredentialManager(Settings.UserSettings));
             ObdaDorProxy = new ObdaDorProxy(CredentialCache, _baseRequestParameters);
 
