@@ -92,6 +92,7 @@ namespace ObdaDor.OutlookAddin
         {
             StartAddIn();
             StartWpf();
+            ResetToolbarRibbon(Connected);
         }
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)

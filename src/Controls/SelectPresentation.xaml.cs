@@ -64,5 +64,18 @@ namespace ObdaDor.OutlookAddin.Controls
                 }
             }
         }
+
+        /// <summary>
+        /// Clicking an item under "Selected Assets" removes it; the SelectedItem binding has set
+        /// PresentationToRemove by then.
+        /// </summary>
+        private void SelectedPresentationsListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var viewModel = DataContext as SelectPresentationViewModel;
+            if (viewModel != null)
+            {
+                viewModel.SelectedPresentationsSelectionChangedCommand.Execute(null);
+            }
+        }
     }
 }

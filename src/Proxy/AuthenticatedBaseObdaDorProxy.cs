@@ -29,7 +29,13 @@ namespace ObdaDor.OutlookAddin.Proxy
 
         protected string MakeAuthenticatedRequest(string resource, List<KeyValuePair<string, string>> parameters, HttpVerb verb, string body = "")
         {
-            return Send(resource, parameters, verb, body, true);
+            var response = Send(resource, parameters, verb, body, true);
+            // A failed refresh expires the token and leaves the error reply in response.
+            if (_credentialCache.AuthTokenExpired)
+            {
+                throw new ExpiredObdaDorAuthTokenException();
+            }
+            return response;
         }
     }
 }

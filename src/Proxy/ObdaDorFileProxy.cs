@@ -86,6 +86,10 @@ namespace ObdaDor.OutlookAddin.Proxy
                 // Passed by ref so the error check can replace the body, with the client and
                 // request available to it.
                 CheckForError(ref responseContent, requestUrl, requestParameters, HttpVerb.POST, client, request);
+                if (_credentialCache.AuthTokenExpired)
+                {
+                    throw new ExpiredObdaDorAuthTokenException();
+                }
              }); 
         }
 

@@ -111,8 +111,10 @@ namespace ObdaDor.OutlookAddin.Proxy
         /// </summary>
         public Task<IEnumerable<Notification>> GetNotificationsAsync(int page)
         {
-            return Task.Factory.StartNew(() => Result(Get("/api/client/notifications", "page", page.ToString(), "page_size", NotificationsPageSize.ToString()))
-                .ToObject<List<Notification>>().AsEnumerable());
+            // createdOn is UTC; the notification lines count its age from local time.
+            var localDates = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Local };
+            return Task.Factory.StartNew(() => JsonConvert.DeserializeObject<JObject>(Get("/api/client/notifications", "page", page.ToString(),
+                "page_size", NotificationsPageSize.ToString()), localDates)["result"].ToObject<List<Notification>>().AsEnumerable());
         }
 
         /// <summary>

@@ -252,6 +252,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             _userSettings.LeadForm = AdvancedOptionsViewModel.IsForwardingSelected ? (AdvancedOptionsViewModel.SelectedForwardingOption != null ? AdvancedOptionsViewModel.SelectedForwardingOption.Id : null) : null;
             _userSettings.PreventForwards = AdvancedOptionsViewModel.IsDontAllowForwardsSelected;
             _userSettings.SendViewAlerts = AdvancedOptionsViewModel.IsSendAlertsSelected;
+            _userSettings.PushViewAlerts = AdvancedOptionsViewModel.IsPushAlertsSelected;
             _userSettings.Track = OpensAndClicksTracked;
             _userSettings.LogToCrm = LogEmailToCrm;
             _userSettings.PreventTnef = PreventTnef;

@@ -189,6 +189,7 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.Empty(first.Intersect(second));
             var all = first.Concat(second).ToList();
             Assert.Equal(all.OrderByDescending(n => n.CreatedOn).Select(n => n.Id), all.Select(n => n.Id));
+            Assert.All(all, n => Assert.Equal(DateTimeKind.Local, n.CreatedOn.Kind));
             Assert.Equal(all.Count(n => !n.Viewed), Proxy.GetUnreadNotificationsCountAsync().Result);
         }
 
@@ -276,7 +277,8 @@ namespace ObdaDor.OutlookAddin.Tests
             _fixture.Server.ExpireAuthTokens();
             try
             {
-                Assert.ThrowsAny<Exception>(() => Proxy.GetCompaniesAsync("acme").Result);
+                var expired = Assert.Throws<AggregateException>(() => Proxy.GetCompaniesAsync("acme").Result);
+                Assert.IsType<ExpiredObdaDorAuthTokenException>(expired.InnerException);
                 Assert.True(Cache.AuthTokenExpired);
                 Assert.False(Globals.ThisAddIn.Connected);
             }

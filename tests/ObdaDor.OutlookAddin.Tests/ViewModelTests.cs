@@ -85,6 +85,7 @@ namespace ObdaDor.OutlookAddin.Tests
             var userSettings = Globals.ThisAddIn.Settings.UserSettings;
             userSettings.ExpireInDays = 14;
             userSettings.Track = true;
+            userSettings.PushViewAlerts = true;
             var closed = false;
 
             var viewModel = new UserSettingsViewModel(() => closed = true, Globals.ThisAddIn.CredentialCache, userSettings);
@@ -92,6 +93,7 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.Equal("14", viewModel.AdvancedOptionsViewModel.SelectedExpirationOption.Id);
             viewModel.OpensAndClicksTracked = false;
             viewModel.AdvancedOptionsViewModel.IsExpirationSelected = false;
+            viewModel.AdvancedOptionsViewModel.IsPushAlertsSelected = false;
             viewModel.AcceptSettingsCommand.Execute(null);
 
             Assert.True(closed);
@@ -99,6 +101,7 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.Equal(-1, userSettings.ExpireInDays);
             var reopened = new UserSettingsViewModel(() => { }, Globals.ThisAddIn.CredentialCache, userSettings);
             Assert.False(reopened.AdvancedOptionsViewModel.IsExpirationSelected);
+            Assert.False(reopened.AdvancedOptionsViewModel.IsPushAlertsSelected);
             reopened.AcceptSettingsCommand.Execute(null);
             Assert.Equal(-1, userSettings.ExpireInDays);
         }

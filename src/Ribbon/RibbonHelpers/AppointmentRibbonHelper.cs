@@ -35,8 +35,8 @@ namespace ObdaDor.OutlookAddin.Ribbon.RibbonHelpers
         }
 
         /// <summary>
-        /// Empties the body and location, drops the stored meeting info and refreshes the
-        /// add-meeting control; an error is logged, not thrown.
+        /// Empties the body and location, removes the handler invitee, drops the stored meeting
+        /// info and refreshes the add-meeting control; an error is logged, not thrown.
         /// </summary>
         public void ClearMeetingItemInfo(Microsoft.Office.Interop.Outlook.AppointmentItem appointmentItem)
         {
@@ -44,6 +44,14 @@ namespace ObdaDor.OutlookAddin.Ribbon.RibbonHelpers
             {
                 appointmentItem.Body = string.Empty;
                 appointmentItem.Location = string.Empty;
+                // The handler invitee is what makes the meeting an ObdaDor meeting.
+                for (var i = appointmentItem.Recipients.Count; i >= 1; i--)
+                {
+                    if (AppointmentUtils.IsHandlerEmail(appointmentItem.Recipients[i].Address))
+                    {
+                        appointmentItem.Recipients[i].Delete();
+                    }
+                }
                 RemoveAppointmentItem(appointmentItem);
                 AppointmentUtils.InvalidateAddMeetingCtrl();
             }
