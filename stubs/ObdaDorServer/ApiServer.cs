@@ -24,12 +24,14 @@
 //   GET  /api/client/lead_forms         [auth] result [{id,name}]
 //   GET  /api/client/email/templates    [auth] CategorizedTemplates JSON
 //   GET  /api/client/email/template?templateVID=&layout=   [auth] result {subject, html (the layout's
-//        body with {{assets}} and {{sender}}), presentations (the template's assets), inviteVID}
+//        body with {{assets}} and {{sender}}; plain_text as the editor's <html><body><font>, lines
+//        as <br/>), presentations (the template's assets), inviteVID (a new one)}
 //   GET  /api/client/email/template/preview?templateVID=&layout=&image_style=still|animated  [auth]
 //        as above, rendered with the template's assets as .png/.gif thumbnails (titles for plain_text)
 //   POST /api/client/email/template/generate  [auth] templateVID, subject, html, entry_id, layout,
-//        image_style, deckVID[]*, options* -> as above; a link is created for the assets, {{assets}}
-//        becomes links to it ("title: url" lines for plain_text), {{sender}} the user's name
+//        image_style, deckVID[]*, options* -> as above (the inviteVID sent, else a new one); a link
+//        is created for the assets, {{assets}} becomes links to it ("title: url" lines for
+//        plain_text), {{sender}} the user's name
 //   POST /api/client/link/create        [auth] entry_id, companies, deckVID[]*, options* ->
 //        result {previewLinkId, link:"{base}/p/{id}?deckVID[]=A&deckVID[]=B"}
 //        options: send_view_alerts, push_view_alerts, lead_form, download_option,
@@ -37,7 +39,8 @@
 //   GET  /api/client/notifications?page=&page_size=25  [auth] result: the user's, newest first, page 0
 //        newest: [{id,notificationType,createdOn,viewed,name,subject,companyName,recipientName,recipientEmail,userVid}]
 //   GET  /api/client/notifications/unread_count  [auth] result: number not viewed
-//   GET  /api/client/plugin/update      [auth] result "{base}{updateUrl}" if client_version < LatestPluginVersion, else ""
+//   GET  /api/client/plugin/update      [auth] result "{base}{updateUrl}" if client_version < LatestPluginVersion,
+//        else {"errors":["No newer version."],"result":""}
 //   POST /api/client/meeting/add        [auth] result {email:"cs-{inviteVID}-{userVID}-handler@{host}", description}
 //   POST /api/client/meeting/start      [auth] email[]* (invitees, the handler among them) -> result
 //        {livePitchUrl:"{base}/live/{inviteVID}"}; {"errors":["..."]} unless the caller's meeting
@@ -52,7 +55,8 @@
 //        </response>: Uploading for half a second, then Complete and the asset searchable; empty file: error
 // HTML pages: /p/{linkId} the link's assets; /t/{trackId} the same, recording the view as a notification
 // of the sender; /notifications/details?userVID= (marks that user's notifications viewed);
-// /notifications/company?company=; /live[/{inviteVID}]
+// /notifications/company?company=; /live[/{inviteVID}]; {updateUrl} (/download/...), the installer's page;
+// /thumbs/{name}.png|.gif, a blank placeholder image (thumbnail.png). These need no token.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -91,6 +95,7 @@ namespace ObdaDorServer
         private readonly object _sync = new object();
         private readonly HttpListener _listener = new HttpListener();
         private readonly JObject _data;
+        private readonly byte[] _thumbnail;
         private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
         private readonly Dictionary<string, Upload> _uploads = new Dictionary<string, Upload>();
         private readonly Dictionary<string, JObject> _links = new Dictionary<string, JObject>();
@@ -106,6 +111,7 @@ namespace ObdaDorServer
             // CodeBase, not Location: a test runner may run a shadow copy of this assembly.
             dataFile = dataFile ?? Path.Combine(Path.GetDirectoryName(new Uri(typeof(ApiServer).Assembly.CodeBase).LocalPath), "data.json");
             _data = JObject.Parse(File.ReadAllText(dataFile));
+            _thumbnail = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dataFile), "thumbnail.png"));
             LatestPluginVersion = (string)_data["settings"]["latestPluginVersion"];
         }
 
@@ -169,9 +175,9 @@ namespace ObdaDorServer
             }
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(reply.Body ?? "");
+                var bytes = reply.Bytes ?? Encoding.UTF8.GetBytes(reply.Body ?? "");
                 context.Response.StatusCode = reply.Status;
-                context.Response.ContentType = reply.ContentType + "; charset=utf-8";
+                context.Response.ContentType = reply.ContentType + (reply.Bytes == null ? "; charset=utf-8" : "");
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
@@ -190,6 +196,8 @@ namespace ObdaDorServer
             if (path == "/notifications/details") return NotificationsPage(r, (string)r["userVID"], null);
             if (path == "/notifications/company") return NotificationsPage(r, null, (r["company"] ?? "").Trim());
             if (path == "/live" || path.StartsWith("/live/")) return Html("Live pitch", "<h1>Live pitch " + Enc(path.Substring(5).TrimStart('/')) + "</h1>");
+            if (path == (string)_data["settings"]["updateUrl"]) return Html("Download", "<p>ObdaDor add-in " + Enc(LatestPluginVersion) + ": " + Enc(path.Substring(path.LastIndexOf('/') + 1)) + "</p>");
+            if (path.StartsWith("/thumbs/")) return new Reply { ContentType = "image/png", Bytes = _thumbnail };
 
             var xml = path.StartsWith("/upload/") || path == "/api/client/email/record_email_sent";
             Session session;
@@ -224,7 +232,8 @@ namespace ObdaDorServer
                 case "/api/client/notifications/unread_count":
                     return Result(UserNotifications(session.UserVid).Count(n => !(bool)n["viewed"]));
                 case "/api/client/plugin/update":
-                    return Result(IsOlder(r["client_version"], LatestPluginVersion) ? r.Base + (string)_data["settings"]["updateUrl"] : "");
+                    return IsOlder(r["client_version"], LatestPluginVersion) ? Result(r.Base + (string)_data["settings"]["updateUrl"])
+                        : Reply.Json(200, new JObject(P("errors", new JArray("No newer version.")), P("result", "")));
                 case "/api/client/meeting/add":
                     return AddMeeting(r, user);
                 case "/api/client/meeting/start":
@@ -324,31 +333,31 @@ namespace ObdaDorServer
             if (template == null) return MissingFields("templateVID");
             if (!Layouts.Contains(layout)) return MissingFields("layout");
             var body = (string)template["bodies"][layout];
+            if (layout == "plain_text") body = "<html><body><font>" + Enc(body).Replace("\n", "<br/>") + "</font></body></html>";
             var ids = kind == "generate" ? r.All("deckVID[]") : template["assets"].Select(a => (string)a).ToArray();
             var assets = ids.Select(FindAsset).Where(a => a != null).ToList();
             string html = body, subject = (string)template["subject"];
             if (kind == "preview")
             {
                 var extension = r["image_style"] == "animated" ? ".gif" : ".png";
-                html = Render(body, layout, user, assets.Select(a => layout == "plain_text" ? (string)a["title"]
+                html = Render(body, user, assets.Select(a => layout == "plain_text" ? Enc((string)a["title"])
                     : "<img src=\"" + r.Base + "/thumbs/" + a["thumbnail"] + extension + "\" alt=\"" + Enc((string)a["title"]) + "\"/>"));
             }
             else if (kind == "generate")
             {
                 subject = string.IsNullOrEmpty(r["subject"]) ? subject : r["subject"];
                 var link = assets.Count > 0 ? CreateLink(r, user) : null;
-                html = Render(string.IsNullOrEmpty(r["html"]) ? body : r["html"], layout, user, assets.Select(a => layout == "plain_text"
-                    ? a["title"] + ": " + link.link : "<a href=\"" + Enc(link.link) + "\">" + Enc((string)a["title"]) + "</a>"));
+                html = Render(string.IsNullOrEmpty(r["html"]) ? body : r["html"], user, assets.Select(a => layout == "plain_text"
+                    ? Enc(a["title"] + ": " + link.link) : "<a href=\"" + Enc(link.link) + "\">" + Enc((string)a["title"]) + "</a>"));
             }
             return Result(new JObject(P("subject", subject), P("html", html),
                 P("presentations", new JArray(assets.Select(a => AssetJson(r, a)))),
-                P("inviteVID", r["inviteVID"])));
+                P("inviteVID", r["inviteVID"] ?? Vid(20))));
         }
 
-        private static string Render(string body, string layout, JToken user, IEnumerable<string> assets)
+        private static string Render(string body, JToken user, IEnumerable<string> assets)
         {
-            return body.Replace("{{assets}}", string.Join(layout == "plain_text" ? "\n" : "<br/>", assets))
-                .Replace("{{sender}}", layout == "plain_text" ? (string)user["name"] : Enc((string)user["name"]));
+            return body.Replace("{{assets}}", string.Join("<br/>", assets)).Replace("{{sender}}", Enc((string)user["name"]));
         }
 
         private class Link
@@ -585,6 +594,7 @@ namespace ObdaDorServer
             public int Status = 200;
             public string ContentType = "application/json";
             public string Body = "";
+            public byte[] Bytes;
 
             public static Reply Json(int status, JObject body)
             {

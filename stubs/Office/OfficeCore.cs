@@ -198,8 +198,6 @@ namespace Microsoft.Office.Core
             }
             control.Type = type;
             control.Id = CommandBar.Given(Id) ? Convert.ToInt32(Id) : 1;
-            control.Parameter = CommandBar.Given(Parameter) ? Parameter.ToString() : string.Empty;
-            control.Temporary = CommandBar.Given(Temporary) && Convert.ToBoolean(Temporary);
             control.Owner = this;
             var before = CommandBar.Given(Before) ? Convert.ToInt32(Before) - 1 : _controls.Count;
             _controls.Insert(Math.Max(0, Math.Min(before, _controls.Count)), control);
@@ -259,10 +257,6 @@ namespace Microsoft.Office.Core
         public MsoControlType Type { get; internal set; }
 
         public int Id { get; internal set; }
-
-        public string Parameter { get; set; }
-
-        public bool Temporary { get; internal set; }
 
         public string Caption { get; set; } = string.Empty;
 

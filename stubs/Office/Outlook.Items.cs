@@ -201,7 +201,6 @@ namespace Microsoft.Office.Interop.Outlook
             _start = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute < 30 ? 30 : 0, 0).AddHours(now.Minute < 30 ? 0 : 1);
             _end = _start.AddMinutes(30);
             StartTimeZone = EndTimeZone = application.TimeZones.CurrentTimeZone;
-            GlobalAppointmentID = "040000008200E00074C5B7101A82E008" + "00000000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
             Recipients.DefaultType = (int)OlMeetingRecipientType.olRequired;
         }
 
@@ -212,8 +211,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string Location { get; set; } = string.Empty;
 
         public OlMeetingStatus MeetingStatus { get; set; }
-
-        public string GlobalAppointmentID { get; private set; }
 
         /// <summary>Local time; moving the start keeps the duration.</summary>
         public DateTime Start
@@ -588,14 +585,6 @@ namespace Microsoft.Office.Interop.Outlook
             lock (_values)
             {
                 _values[SchemaName] = Value;
-            }
-        }
-
-        public void DeleteProperty(string SchemaName)
-        {
-            lock (_values)
-            {
-                _values.Remove(SchemaName);
             }
         }
     }

@@ -77,7 +77,6 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly List<Inspector> _activation = new List<Inspector>();
         private Explorer _explorer;
         private NameSpace _session;
-        private bool _explorerActive;
 
         public Application()
         {
@@ -123,11 +122,10 @@ namespace Microsoft.Office.Interop.Outlook
             return _explorer ?? (_explorer = new Explorer(this));
         }
 
-        /// <summary>The explorer when it was activated last or no inspector is open, else the active inspector.</summary>
+        /// <summary>The active inspector, or the explorer when no inspector is open.</summary>
         public object ActiveWindow()
         {
-            var inspector = ActiveInspector();
-            return _explorerActive || inspector == null ? (object)ActiveExplorer() : inspector;
+            return (object)ActiveInspector() ?? ActiveExplorer();
         }
 
         public NameSpace GetNamespace(string Type)
@@ -166,13 +164,7 @@ namespace Microsoft.Office.Interop.Outlook
             }
             _activation.Remove(inspector);
             _activation.Add(inspector);
-            _explorerActive = false;
             inspector.Item.Document.Activate();
-        }
-
-        internal void ActivateExplorer()
-        {
-            _explorerActive = true;
         }
 
         /// <summary>Raises the inspector's Close (it is still the active one then) and drops it.</summary>
@@ -305,11 +297,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
             LastSearchQuery = Query;
             LastSearchScope = SearchScope;
-        }
-
-        public void Activate()
-        {
-            Application.ActivateExplorer();
         }
     }
 

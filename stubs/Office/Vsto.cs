@@ -75,24 +75,14 @@ namespace Microsoft.Office.Tools
     public partial class CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, IDisposable
     {
         private readonly List<CustomTaskPane> _panes = new List<CustomTaskPane>();
-        private readonly Func<object> _activeWindow;
 
-        internal CustomTaskPaneCollection(Func<object> activeWindow)
+        internal CustomTaskPaneCollection()
         {
-            _activeWindow = activeWindow;
         }
 
         public int Count
         {
             get { return _panes.Count; }
-        }
-
-        /// <summary>
-        /// Without a window the pane belongs to the window active in the host.
-        /// </summary>
-        public CustomTaskPane Add(UserControl control, string title)
-        {
-            return Add(control, title, _activeWindow());
         }
 
         public CustomTaskPane Add(UserControl control, string title, object window)
@@ -131,18 +121,13 @@ namespace Microsoft.Office.Tools
 namespace Microsoft.Office.Tools.Outlook
 {
     /// <summary>
-    /// Creates the host objects of an add-in; the pane collection shows new panes in the window
-    /// the host application reports active.
+    /// Creates the host objects of an add-in: its custom task pane collection.
     /// </summary>
     public partial class Factory
     {
         public Microsoft.Office.Tools.CustomTaskPaneCollection CreateCustomTaskPaneCollection(IServiceProvider serviceProvider)
         {
-            return new Microsoft.Office.Tools.CustomTaskPaneCollection(() =>
-            {
-                var application = serviceProvider.GetService(typeof(Microsoft.Office.Interop.Outlook.Application)) as Microsoft.Office.Interop.Outlook.Application;
-                return application == null ? null : application.ActiveWindow();
-            });
+            return new Microsoft.Office.Tools.CustomTaskPaneCollection();
         }
     }
 
@@ -228,7 +213,8 @@ namespace Microsoft.Office.Tools.Outlook
 namespace Microsoft.Office.Tools.Ribbon
 {
     /// <summary>
-    /// The designer ribbon's click arguments; nothing in the add-in builds a designer ribbon.
+    /// The designer ribbon's click arguments. Nothing in the add-in builds a designer ribbon; the
+    /// class keeps the namespace that ObdaDorToolbar.cs names in a using.
     /// </summary>
     public partial class RibbonControlEventArgs : EventArgs
     {

@@ -495,9 +495,13 @@ namespace Microsoft.Office.Interop.Word
             }
         }
 
+        /// <summary>
+        /// An insertion point reads as the character after it, at the end as the document's final
+        /// paragraph mark (which the text here leaves out).
+        /// </summary>
         public string Text
         {
-            get { return Range.Text; }
+            get { return Start < End ? Range.Text : Start < _document.Length ? _document.Slice(Start, Start + 1) : "\r"; }
             set { Range.Text = value; }
         }
 

@@ -48,7 +48,7 @@ namespace Snowplow.Tracker
         private readonly string _trackerNamespace;
         private readonly string _appId;
         private readonly bool _encodeBase64;
-        private Subject _subject;
+        private readonly Subject _subject;
 
         public Tracker(IEmitter emitter, Subject subject = null, string trackerNamespace = null, string appId = null, bool encodeBase64 = true)
         {
@@ -57,11 +57,6 @@ namespace Snowplow.Tracker
             _trackerNamespace = trackerNamespace;
             _appId = appId;
             _encodeBase64 = encodeBase64;
-        }
-
-        public void SetSubject(Subject subject)
-        {
-            _subject = subject;
         }
 
         /// <summary>Emits a structured event (e=se) with the subject's and the tracker's fields and the contexts.</summary>
@@ -177,20 +172,12 @@ namespace Snowplow.Tracker
 
         public AsyncEmitter(string endpoint, HttpProtocol protocol = HttpProtocol.HTTP, int? port = null, HttpMethod method = HttpMethod.GET, int? bufferSize = null, Action<int> onSuccess = null, Action<int, List<Dictionary<string, string>>> onFailure = null, bool offlineModeEnabled = true)
         {
-            CollectorUri = (protocol == HttpProtocol.HTTPS ? "https://" : "http://") + endpoint + (port.HasValue ? ":" + port.Value : "")
-                + (method == HttpMethod.GET ? "/i" : "/com.snowplowanalytics.snowplow/tp2");
             Method = method;
             _bufferSize = Math.Max(1, bufferSize ?? (method == HttpMethod.GET ? 1 : 10));
             _onSuccess = onSuccess;
-            OfflineModeEnabled = offlineModeEnabled;
         }
 
-        /// <summary>Where a real emitter would send: protocol, endpoint, port and the GET or POST path.</summary>
-        public string CollectorUri { get; private set; }
-
         public HttpMethod Method { get; private set; }
-
-        public bool OfflineModeEnabled { get; private set; }
 
         /// <summary>Events waiting for a flush.</summary>
         public IList<Dictionary<string, string>> Buffer

@@ -152,8 +152,8 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.Equal(new[] { "Pricing 2024", "Customer Case Study" }, details.Presentations.Select(p => p.Title));
 
             var preview = Proxy.GenerateQuickPreviewAsync(template.VID, Layout.plain_text, true).Result;
-            Assert.Contains("Pricing 2024\nCustomer Case Study", preview.Html);
-            Assert.DoesNotContain("<", preview.Html);
+            Assert.Contains("Pricing 2024<br/>Customer Case Study", preview.Html);
+            Assert.StartsWith("<html><body><font>", preview.Html);
             Assert.Contains(".gif", Proxy.GenerateQuickPreviewAsync(template.VID, Layout.top, true).Result.Html);
 
             var ids = details.Presentations.Select(p => p.PresentationId).ToArray();
@@ -205,7 +205,7 @@ namespace ObdaDor.OutlookAddin.Tests
                 Assert.StartsWith(Globals.ThisAddIn.Settings.ObdaDorApiEndpoint + "/download/", (string)found["result"]);
 
                 _fixture.Server.LatestPluginVersion = "0.0.0.1";
-                Assert.Equal("", (string)JObject.Parse(Proxy.CheckForPlugInUpdate().Result)["result"]);
+                Assert.NotEmpty(JObject.Parse(Proxy.CheckForPlugInUpdate().Result)["errors"]);
             }
             finally
             {
