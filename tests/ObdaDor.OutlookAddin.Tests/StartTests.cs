@@ -6,6 +6,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
 using ObdaDor.OutlookAddin.Ribbon;
+using ObdaDor.OutlookAddin.Ribbon.RibbonHelpers;
 using Xunit;
 
 namespace ObdaDor.OutlookAddin.Tests
@@ -186,6 +187,18 @@ namespace ObdaDor.OutlookAddin.Tests
 
             Assert.False(addIn.ObdaDorMeetingInfo.ContainsKey(id));
             Assert.False(addIn.InspectorWrappers.ContainsKey(inspector));
+        }
+
+        [Fact]
+        public void CancellingTheMeetingInfoRemovesTheHandlerInvitee()
+        {
+            var appointment = (AppointmentItem)_fixture.Outlook.CreateItem(OlItemType.olAppointmentItem);
+            appointment.Recipients.Add("ann.lee@acme.test");
+            appointment.Recipients.Add("cs-" + new string('a', 20) + "-" + new string('b', 20) + "-handler@127.0.0.1");
+
+            new AppointmentRibbonHelper().ClearMeetingItemInfo(appointment);
+
+            Assert.Equal(new[] { "ann.lee@acme.test" }, appointment.Recipients.Select(r => r.Address));
         }
     }
 }
