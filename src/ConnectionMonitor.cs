@@ -19,7 +19,7 @@ namespace ObdaDor.OutlookAddin
         private readonly IObdaDorProxy _proxy;
         private bool _connected;
         private bool _start;
-        private bool _stop;
+        private CancellationTokenSource _stop = new CancellationTokenSource();
 
         public ConnectionMonitor(IObdaDorProxy proxy)
         {
@@ -54,12 +54,16 @@ namespace ObdaDor.OutlookAddin
             if (!_start)
             {
                 _start = true;
+                // Each loop has its own stop signal, so a loop still sleeping after a Stop cannot
+                // outlive it or undo a later one.
+                _stop = new CancellationTokenSource();
+                var stop = _stop.Token;
 
                 // Runs on the caller's thread before polling begins, so a missing vid clears the
                 // single sign-on state before the first ping.
                 LogOutIfNoVid();
 
-                Task.Factory.StartNew(PollForConnectionChanges);
+                Task.Factory.StartNew(() => PollForConnectionChanges(stop));
             }
         }
         
@@ -68,16 +72,16 @@ namespace ObdaDor.OutlookAddin
             Logger.Info("Stops plug-in connection");
             // The loop only sees this between polls, so stopping can take up to one ping timeout
             // plus a full poll interval.
-            _stop = true;
+            _stop.Cancel();
             _start = false;
         }
 
-        private void PollForConnectionChanges()
+        private void PollForConnectionChanges(CancellationToken stop)
         {
             Logger.Debug("Poll For Connection Changes");
             //Give a delay for the application to start up. Otherwise calls can fail.
             Thread.Sleep(1000);
-            while (!_stop)
+            while (!stop.IsCancellationRequested)
             {
                 // A successful ping alone is not enough; a missing or expired token also counts as
                 // disconnected.
@@ -107,8 +111,6 @@ namespace ObdaDor.OutlookAddin
                     //rest for the poll time.
                     Thread.Sleep(GetPollTime());
             }
-            // Resets the flag so a later Start can run a new loop.
-            _stop = false;
         }
         
         /// <summary>
@@ -163,7 +165,7 @@ namespace ObdaDor.OutlookAddin
         {
             try
             {
-                var source = new CancellationTokenSource();
+                using var source = new CancellationTokenSource();
                 var cancelToken = source.Token;
                 Logger.Debug("Try to ping");
                 // The token only stops the task before it starts; a ping already in flight keeps

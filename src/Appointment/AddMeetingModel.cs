@@ -61,9 +61,9 @@ namespace ObdaDor.OutlookAddin.Appointment
                 }
                 else
                 {
-                    // Error responses are only logged; the method still resets state and returns
-                    // true.
+                    // Error responses are logged, and no meeting info was added.
                     AppointmentUtils.LogAddMeetingErrors(errors);
+                    return false;
                 }
             }
             catch (System.Exception e)
@@ -71,8 +71,7 @@ namespace ObdaDor.OutlookAddin.Appointment
                 Logger.Error("Can't add meeting info: " + e);
                 return false;
             }
-            // Runs after both success and server-reported errors, clearing the customer choice for
-            // the next meeting.
+            // Runs after success, clearing the customer choice for the next meeting.
             ResetMeetingInfo();
             return true;
         }

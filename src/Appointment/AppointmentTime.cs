@@ -35,10 +35,12 @@ namespace ObdaDor.OutlookAddin.Appointment
                 //the pattern describing the time zone offset
                 var regex = new Regex(@"(\+|-)?\d+\:\d+");
                 // Takes the "+hh:mm" part of the zone display name and drops the colon, e.g.
-                // "(UTC+02:00) ..." gives "+0200"; with no match the result is empty and int.Parse
-                // below throws into the catch.
+                // "(UTC+02:00) ..." gives "+0200"; a name with no offset, e.g. "(UTC) ...", is a
+                // zero-offset zone and gives "+0000".
                 var offset = regex.Match(appointmenItem.StartTimeZone.Name).Value.Replace(@":", "");
                 var endOffset = regex.Match(appointmenItem.EndTimeZone.Name).Value.Replace(@":", "");
+                if (offset.Length == 0) offset = "+0000";
+                if (endOffset.Length == 0) endOffset = "+0000";
 
                 // Both offsets are shifted by the start zone's daylight state at the start time,
                 // even the end offset.
@@ -62,18 +64,19 @@ namespace ObdaDor.OutlookAddin.Appointment
                     UserTimezoneId = appointmenItem.StartTimeZone.ID;
                     endOffset = offset;
                     endTime = TimeZoneInfo.ConvertTime(appointmenItem.EndInEndTimeZone,
+                        TimeZoneInfo.FindSystemTimeZoneById(appointmenItem.EndTimeZone.ID),
                         TimeZoneInfo.FindSystemTimeZoneById(UserTimezoneId));
                 }
 
                 var startTimeString = appointmenItem.StartInStartTimeZone.ToString("HH:mm:ss");
-                // The year comes from the start-zone time but the month and day from Start, and
-                // neither is zero-padded, e.g. "2024-3-5".
+                // The date comes from the start-zone time, like the clock time, and is not
+                // zero-padded, e.g. "2024-3-5".
                 var startDateString = appointmenItem.StartInStartTimeZone.Year + @"-" +
-                                      appointmenItem.Start.Month + @"-" + appointmenItem.Start.Day;
+                                      appointmenItem.StartInStartTimeZone.Month + @"-" + appointmenItem.StartInStartTimeZone.Day;
 
                 var endTimeString = endTime.ToString("HH:mm:ss");
                 var endDateString = endTime.Year + @"-" +
-                                    appointmenItem.End.Month + @"-" + appointmenItem.End.Day;
+                                    endTime.Month + @"-" + endTime.Day;
 
                 StartTime = startDateString + @" " + startTimeString + @" " + offset;
                 EndTime = endDateString + @" " + endTimeString + @" " + endOffset;

@@ -36,7 +36,16 @@ namespace ObdaDor.OutlookAddin.Proxy
                 // lookup for "errors" can be used on it.
                 var jsonReader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(response),
                     new XmlDictionaryReaderQuotas());
-                var root = XElement.Load(jsonReader);
+                XElement root;
+                try
+                {
+                    root = XElement.Load(jsonReader);
+                }
+                catch (XmlException)
+                {
+                    // Neither XML nor JSON, such as an HTML error page.
+                    throw new ObdaDorApiException(response);
+                }
                 errorNode = (from x in root.XPathSelectElements("//errors") select x).FirstOrDefault();
             }
             if (errorNode != null)
@@ -71,9 +80,9 @@ namespace ObdaDor.OutlookAddin.Proxy
                     }
                     else if (errorCodeNode.Value == "INVALID_FIELD")
                     {
-                        // Only the XML path fills responseDoc. A JSON reply leaves it null, so
-                        // this branch needs the XML format.
-                        var fields = (from x in responseDoc.Descendants("error").Descendants("domain").ToList() select x.Value).ToArray();
+                        // Only the XML path fills responseDoc; a JSON reply's fields are read
+                        // from its errors.
+                        var fields = (from x in (responseDoc != null ? responseDoc.Descendants("error") : errorNode.Elements()).Descendants("domain").ToList() select x.Value).ToArray();
                         throw new ObdaDorApiMissingFieldException(fields);
                     } else
                     {

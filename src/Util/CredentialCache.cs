@@ -127,11 +127,11 @@ namespace ObdaDor.OutlookAddin.Util
         private void UpdateAuthToken(string refreshTokenResponse)
         {
             dynamic deserialized = JsonConvert.DeserializeObject(refreshTokenResponse);
-            // The token is replaced even when the response has no auth_token, which leaves it
-            // null.
-            _authToken = deserialized.auth_token;
-            if (!String.IsNullOrEmpty(_authToken))
+            // Only a response with an auth_token replaces the token; otherwise the old one is kept.
+            string authToken = deserialized.auth_token;
+            if (!String.IsNullOrEmpty(authToken))
             {
+                _authToken = authToken;
                 AuthTokenExpired = false;
                 RefreshAuthToken = false;
                 // The existing refresh token is persisted, since only the auth token comes back

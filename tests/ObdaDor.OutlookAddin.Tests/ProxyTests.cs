@@ -70,6 +70,38 @@ namespace ObdaDor.OutlookAddin.Tests
         }
 
         [Fact]
+        public void AMonitorStoppedAgainAfterARestartPollsNoMore()
+        {
+            OnboardingHelper.HideOnboardingDlg(Cache.Email);
+            var states = new List<bool>();
+            var monitor = new ConnectionMonitor(Proxy);
+            monitor.ConnectionChanged += (sender, e) => { lock (states) states.Add(e.Connected); };
+            try
+            {
+                monitor.Start();
+                Assert.True(SpinWait.SpinUntil(() => states.Contains(true), TimeSpan.FromSeconds(4)));
+
+                // Restarted and stopped while its loops sleep between polls.
+                monitor.Stop();
+                monitor.Start();
+                Thread.Sleep(300);
+                monitor.Stop();
+                monitor.Start();
+                monitor.Stop();
+                _fixture.SignOut();
+
+                // A loop left running would report the missing token at its first poll.
+                Thread.Sleep(2500);
+                Assert.Equal(new[] { true }, states);
+            }
+            finally
+            {
+                monitor.Stop();
+                _fixture.SignIn();
+            }
+        }
+
+        [Fact]
         public void SignInIsStoredAndReadBackAndOnboardingShowsOncePerEmail()
         {
             var stored = new CredentialManager(Globals.ThisAddIn.Settings.UserSettings).GetCredentials();
@@ -273,7 +305,8 @@ namespace ObdaDor.OutlookAddin.Tests
         [Fact]
         public void AFailedRefreshExpiresTheToken()
         {
-            Assert.True(Cache.StoreSsoCredentials(Cache.Email, Cache.GetAuthToken(), "unknown-refresh-token", Cache.GetUserVid(), null));
+            var token = Cache.GetAuthToken();
+            Assert.True(Cache.StoreSsoCredentials(Cache.Email, token, "unknown-refresh-token", Cache.GetUserVid(), null));
             _fixture.Server.ExpireAuthTokens();
             try
             {
@@ -281,6 +314,8 @@ namespace ObdaDor.OutlookAddin.Tests
                 Assert.IsType<ExpiredObdaDorAuthTokenException>(expired.InnerException);
                 Assert.True(Cache.AuthTokenExpired);
                 Assert.False(Globals.ThisAddIn.Connected);
+                // The refresh's reply held no token: the one held is kept.
+                Assert.Equal(token, Cache.GetAuthToken());
             }
             finally
             {
@@ -298,6 +333,12 @@ namespace ObdaDor.OutlookAddin.Tests
             var missing = Assert.Throws<AggregateException>(() => login.LoginAsync("", "").Result);
             Assert.IsType<ObdaDorApiMissingFieldException>(missing.InnerException);
             Assert.EndsWith(": email,password", missing.InnerException.Message);
+
+            // A JSON error reply names its missing fields too.
+            var json = "{\"errors\":[{\"code\":\"INVALID_FIELD\",\"msg\":\"Missing\",\"domain\":\"email\"}]}";
+            var jsonMissing = Assert.Throws<ObdaDorApiMissingFieldException>(() =>
+                ObdaDorExceptionFactory.TryThrowObdaDorException(ref json, "/api/client/lead_forms", null, BaseObdaDorProxy.HttpVerb.GET));
+            Assert.EndsWith(": email", jsonMissing.Message);
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
         public bool IsInternal { get; set; }
         private readonly AddCustomerModel _addCustomerModel = new AddCustomerModel();
         private bool _dontSearch;
+        private string _savedCompanyId;
 
         public AddCustomer()
         {
@@ -65,6 +66,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             // Checking the box raises InternalCheckBoxChanged, which disables the box and replaces
             // its text with "Internal".
             MarkAsInternal.IsChecked = IsInternal = isInternal;
+            _savedCompanyId = CompanyId;
         }
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -130,7 +132,8 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             // Canceled is set only when nothing was chosen before, so cancelling an edit of an
-            // existing choice keeps it.
+            // existing choice keeps it, with the id it was saved with.
+            CompanyId = _savedCompanyId;
             if (string.IsNullOrEmpty(CompanyName) && !IsInternal)
             {
                 Canceled = true;
@@ -157,6 +160,8 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             // Empty text clears the suggestions without a server call.
             if (autoCompleteBox != null && autoCompleteBox.SearchText.Length < 1)
             {
+                // No search runs to drop a result, so a pending drop from a selection ends here.
+                _dontSearch = false;
                 _addCustomerModel.CompaniesList.Clear();
                 return;
             }
@@ -179,12 +184,12 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
                     }
                     else
                     {
-                        // Union of fresh results and current items; the next two calls use it to
-                        // remove stale items and then add new ones, leaving items already shown in
-                        // place.
+                        // Items missing from the fresh results are removed first; the union of the
+                        // results and what is left then adds the new ones, leaving items already
+                        // shown in place.
                         var unionedCompanies = companiesResult.Union(_addCustomerModel.CompaniesList);
 
-                        _addCustomerModel.FormatCompanyList(unionedCompanies.ToList(), _addCustomerModel.CompaniesList, false);
+                        _addCustomerModel.FormatCompanyList(companiesResult.ToList(), _addCustomerModel.CompaniesList, false);
 
                         // adding new fetched companies to list
                         _addCustomerModel.FormatCompanyList(_addCustomerModel.CompaniesList, unionedCompanies.ToList(), true);

@@ -40,15 +40,25 @@ namespace ObdaDor.OutlookAddin.Proxy.ConnectionStatus
                 string transformResponse = string.Empty;
                 CancellationTokenSource tokenSource = new CancellationTokenSource();
                 CancellationToken token = tokenSource.Token;
+                var replyLock = new object();
                 // The request runs in the background because the spinner's ShowDialog below blocks
                 // this thread until something closes the window.
                 Task.Run(() =>
                 {
                     try
                     {
-                        transformResponse = MakeAuthenticatedRequest("/api/client/email/record_email_sent", requestParameters, HttpVerb.POST); //Transform the email
-                        var xdoc = System.Xml.Linq.XDocument.Parse(transformResponse);                        
-                        mailBody = xdoc.Descendants("response").Descendants("email").Descendants("message").First().Value;
+                        var response = MakeAuthenticatedRequest("/api/client/email/record_email_sent", requestParameters, HttpVerb.POST); //Transform the email
+                        var xdoc = System.Xml.Linq.XDocument.Parse(response);                        
+                        var body = xdoc.Descendants("response").Descendants("email").Descendants("message").First().Value;
+                        // A reply that comes after the wait has ended is dropped.
+                        lock (replyLock)
+                        {
+                            if (!token.IsCancellationRequested)
+                            {
+                                transformResponse = response;
+                                mailBody = body;
+                            }
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -78,6 +88,10 @@ namespace ObdaDor.OutlookAddin.Proxy.ConnectionStatus
                 // Blocks until the request finishes or the timeout fires, whichever closes the
                 // spinner first.
                 ShowSpinnerWindow();
+                lock (replyLock)
+                {
+                    tokenSource.Cancel();
+                }
 
                 
                 // Empty means failure or no reply yet; a response that arrives after the timeout
@@ -139,9 +153,9 @@ namespace ObdaDor.OutlookAddin.Proxy.ConnectionStatus
                 // timer run on pool threads.
                 _sendMailSpinnerWnd.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
                 {
-                    // The IsActive check means only an active spinner is closed, so a second call
-                    // after the first close does nothing.
-                    if (_sendMailSpinnerWnd.IsActive)
+                    // Only a shown spinner is closed, so a second call after the first close does
+                    // nothing; it need not be the active window.
+                    if (_sendMailSpinnerWnd.IsVisible)
                     {
                         _sendMailSpinnerWnd.Close();
                     }
