@@ -182,6 +182,7 @@ namespace ObdaDor.OutlookAddin.Controls
         public void Search()
         {
             var proxy = Globals.ThisAddIn.ObdaDorProxy;
+            var searchText = SearchText;
             var presentationTask = proxy.GetPresentationsAsync(SearchText);
             presentationTask.ContinueWith(presentations =>
             {
@@ -192,6 +193,8 @@ namespace ObdaDor.OutlookAddin.Controls
 
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
+                    // A result for a search text no longer current is dropped.
+                    if (searchText != SearchText) return;
                     // Clearing and refilling must run on the UI thread because the
                     // ObservableCollections are bound to ListBoxes.
                     Presentations.Clear();

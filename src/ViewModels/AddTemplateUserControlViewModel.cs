@@ -115,8 +115,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 {
                     GenerateInlinePreview();
 
-                    // Each change of template starts a new request. A slower answer for an earlier
-                    // template can still arrive later and overwrite the presentations.
+                    // Each change of template starts a new request; a slower answer for an earlier
+                    // template is dropped.
+                    var template = _selectedEmailTemplate;
                     var emailTempalteDetailsTask = Globals.ThisAddIn.ObdaDorProxy.GetEmailTemplateDetailsAsync(_selectedEmailTemplate.TemplateId, Layout);
                     emailTempalteDetailsTask.ContinueWith(emailTemplate =>
                     {
@@ -130,6 +131,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                         // from the earlier template don't add up.
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {
+                            if (template != _selectedEmailTemplate) return;
                             SelectPresentationVm.SelectedPresentations.Clear();
                             foreach (var presentation in emailTemplate.Result.Presentations)
                             {
@@ -151,6 +153,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
             if (_selectedEmailTemplate != null)
             {
                 var obdaDorProxy = Globals.ThisAddIn.ObdaDorProxy;
+                var template = _selectedEmailTemplate;
+                var layout = Layout;
+                var animate = Animate;
                 var templatePreviewTask = obdaDorProxy.GenerateQuickPreviewAsync(_selectedEmailTemplate.TemplateId, Layout, Animate);
                 templatePreviewTask.ContinueWith(templatePreview =>
                 {
@@ -159,7 +164,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
                         return;
                     }
                     // Set from the task's thread without the dispatcher. Responses to quick Layout
-                    // or Animate changes may arrive out of order, so the last one to finish wins.
+                    // or Animate changes may arrive out of order; one for options no longer
+                    // selected is dropped.
+                    if (template != _selectedEmailTemplate || layout != Layout || animate != Animate) return;
                     HtmlPreview = templatePreview.Result.Html;
                 });
             }
@@ -269,14 +276,13 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     float ColumnWidth = sel.Columns.Width;
 
                     // AutoFit works on the table at the current selection. If that shrinks both
-                    // the cell and the column, the earlier widths are put back, with the two
-                    // values swapped between cells and columns.
+                    // the cell and the column, the earlier widths are put back.
                     sel.Cells.AutoFit();
 
                     if (sel.Cells.Width < CellWidth && sel.Columns.Width < ColumnWidth)
                     {
-                        sel.Cells.SetWidth(ColumnWidth, WdRulerStyle.wdAdjustFirstColumn);
-                        sel.Columns.SetWidth(CellWidth, WdRulerStyle.wdAdjustNone);
+                        sel.Cells.SetWidth(CellWidth, WdRulerStyle.wdAdjustFirstColumn);
+                        sel.Columns.SetWidth(ColumnWidth, WdRulerStyle.wdAdjustNone);
                     }
                 }
             }
@@ -432,7 +438,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
                 var getEmailBodyTask = proxy.GetEmailTemplateDetailsAsync(SelectedEmailTemplate.TemplateId, Layout);
                 int textLength = 0;
-                getEmailBodyTask.ContinueWith(emailTemplate =>
+                // Both continuations run on the dispatcher thread, since they use Outlook and Word
+                // objects.
+                getEmailBodyTask.ContinueWith(emailTemplate => System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (UIErrorHandler.HandledError(emailTemplate))
                     {
@@ -443,10 +451,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     var generateTask = proxy.GenerateFullTemplateMessageAsync(templateOptionsInput, SelectedEmailTemplate.TemplateId, emailTemplate.Result.Subject,
                                                                               emailTemplate.Result.Html, mailItem.EntryID,
                                                                               Layout, Animate, SelectPresentationVm.SelectedPresentations.Select(x => x.PresentationId).ToArray());
-                    // This continuation runs on a background thread, so the later steps touch
-                    // Outlook and Word objects off the UI thread. Only CloseWindow marshals to the
-                    // dispatcher.
-                    generateTask.ContinueWith(templateBody =>
+                    generateTask.ContinueWith(templateBody => System.Windows.Application.Current.Dispatcher.Invoke(() =>
                                               {
                                                   if (UIErrorHandler.HandledError(templateBody))
                                                   {
@@ -454,6 +459,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                   }
 
                                                   string templateResult = templateBody.Result.Html;
+                                                  _hasListInTmpl = false;
 
                                                   /*Change the font of the Plain Text Template*/
                                                   if (Layout.ToString() == PLAIN_TEXT_TEMPLATE_LABEL)
@@ -473,9 +479,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                       }
                                                   }//if not mail reply/forwad
 
-                                                  // This flag is set only by GetFormatedPlainText. For
-                                                  // other layouts it keeps whatever value an earlier
-                                                  // plain-text insert left in it.
+                                                  // This flag is set only by GetFormatedPlainText; for
+                                                  // other layouts it stays false.
                                                   if (_hasListInTmpl)
                                                   {
                                                       FormatBulletText(mailItem, templateResult);
@@ -497,8 +502,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                   // and before the pane closes.
                                                   SaveTemplateSettings();
                                                   CloseWindow();
-                                              });
-                });
+                                              }));
+                }));
             }
         }
 
@@ -627,8 +632,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
         private void SaveSelctedLayoutType(Layout layoutType)
         {
             // Upgrade copies settings from an earlier installed build before this value is
-            // overwritten and saved.
-            Properties.Settings.Default.Upgrade();
+            // overwritten and saved, once: only while this build has no layout saved.
+            if (Properties.Settings.Default.SelectedLayoutType == -1)
+                Properties.Settings.Default.Upgrade();
             Properties.Settings.Default.SelectedLayoutType = (int)layoutType;
             Properties.Settings.Default.Save();
         }

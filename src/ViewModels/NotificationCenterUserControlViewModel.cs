@@ -142,7 +142,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             }
             catch (System.Net.WebException webex)
             {
-                Logger.Error("Unable to get notifications, due api call fail: " + webex + " " + webex.Response.ResponseUri);
+                Logger.Error("Unable to get notifications, due api call fail: " + webex + " " + webex.Response?.ResponseUri);
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             }
             catch (System.Net.WebException webex)
             {
-                Logger.Error("Unable to get notifications, due api call fail: " + webex + " " + webex.Response.ResponseUri);
+                Logger.Error("Unable to get notifications, due api call fail: " + webex + " " + webex.Response?.ResponseUri);
             }
             catch (Exception ex)
             {
@@ -202,16 +202,17 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
             try
             {
-                // The page index moves forward before the call, so a failed request skips that
-                // page rather than retrying it.
+                // The page index moves forward before the call and back when it fails, so the
+                // next load asks for that page again.
                 var getNotifications = proxy.GetNotificationsAsync(++_lastPage);
                 // Blocking on Result is acceptable here because this runs on the worker thread.
                 var results = getNotifications.Result;
                 e.Result = results;
             }
-            catch
+            catch (Exception ex)
             {
-                Logger.Error("_getNextPageBackgroundWorker_DoWork failed");
+                _lastPage--;
+                Logger.Error("_getNextPageBackgroundWorker_DoWork failed: " + ex);
             }
         }
 

@@ -71,7 +71,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             // test covers both absent and empty tokens.
             if (!string.IsNullOrWhiteSpace(authToken))
             {
-                var url = GetJsonProperty(html, "api_url", "[a-zA-Z0-9://.]");
+                var url = GetJsonProperty(html, "api_url", "[a-zA-Z0-9://.-]");
 
                 var email = GetJsonProperty(html, "email", "[a-zA-Z0-9!@#$%&'*+-/=?^_`{|}~]");
 

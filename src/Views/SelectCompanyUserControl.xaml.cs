@@ -124,6 +124,8 @@ namespace ObdaDor.OutlookAddin.Views
             if (action.SearchText.Length <
                         1)
             {
+                // No search runs to drop a result, so a pending drop from a selection ends here.
+                dontSearch = false;
                 dataUsed.CompaniesList.Clear();
                 return;
             }
@@ -151,10 +153,10 @@ namespace ObdaDor.OutlookAddin.Views
                         }
                         // The list is updated in place rather than replaced, so the binding keeps
                         // the same collection. The first pass removes current entries whose Id is
-                        // not in the union, and the second adds entries from the union whose Id is
-                        // not yet in the list.
+                        // not in the results, and the second adds entries from the union whose Id
+                        // is not yet in the list.
                         var idCompanyUnion = companiesResult.Union(dataUsed.CompaniesList);
-                        FormatCompanyList(idCompanyUnion.ToList(), dataUsed.CompaniesList, false);
+                        FormatCompanyList(companiesResult.ToList(), dataUsed.CompaniesList, false);
                         FormatCompanyList(dataUsed.CompaniesList, idCompanyUnion.ToList(), true);
                     }));
                 });

@@ -5,6 +5,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
 using ObdaDor.OutlookAddin.Entities.Proto;
+using ObdaDor.OutlookAddin.Proxy;
 using ObdaDor.OutlookAddin.Ribbon;
 using ObdaDor.OutlookAddin.ViewModels;
 using Xunit;
@@ -104,6 +105,27 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.False(reopened.AdvancedOptionsViewModel.IsPushAlertsSelected);
             reopened.AcceptSettingsCommand.Execute(null);
             Assert.Equal(-1, userSettings.ExpireInDays);
+        }
+
+        [Fact]
+        public void ChangingTheLayoutSavesItAndKeepsTheOtherSettings()
+        {
+            var userSettings = Properties.Settings.Default;
+            var viewModel = new AddTemplateUserControlViewModel();
+            viewModel.Layout = Layout.left;
+            var track = userSettings.Track;
+            userSettings.Track = !track;
+            try
+            {
+                viewModel.Layout = Layout.plain_text;
+
+                Assert.Equal((int)Layout.plain_text, userSettings.SelectedLayoutType);
+                Assert.Equal(!track, userSettings.Track);
+            }
+            finally
+            {
+                userSettings.Track = track;
+            }
         }
 
         [Fact]
