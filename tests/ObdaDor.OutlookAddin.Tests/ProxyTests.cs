@@ -44,13 +44,19 @@ namespace ObdaDor.OutlookAddin.Tests
             get { return Globals.ThisAddIn.CredentialCache; }
         }
 
+        private static ConnectionMonitor RecordingMonitor(List<bool> states)
+        {
+            OnboardingHelper.HideOnboardingDlg(Cache.Email);
+            var monitor = new ConnectionMonitor(Proxy);
+            monitor.ConnectionChanged += (sender, e) => { lock (states) states.Add(e.Connected); };
+            return monitor;
+        }
+
         [Fact]
         public void ConnectionMonitorTurnsConnectedAndBackWhenSignedOut()
         {
-            OnboardingHelper.HideOnboardingDlg(Cache.Email);
             var states = new List<bool>();
-            var monitor = new ConnectionMonitor(Proxy);
-            monitor.ConnectionChanged += (sender, e) => { lock (states) states.Add(e.Connected); };
+            var monitor = RecordingMonitor(states);
             try
             {
                 monitor.Start();
@@ -72,10 +78,8 @@ namespace ObdaDor.OutlookAddin.Tests
         [Fact]
         public void AMonitorStoppedAgainAfterARestartPollsNoMore()
         {
-            OnboardingHelper.HideOnboardingDlg(Cache.Email);
             var states = new List<bool>();
-            var monitor = new ConnectionMonitor(Proxy);
-            monitor.ConnectionChanged += (sender, e) => { lock (states) states.Add(e.Connected); };
+            var monitor = RecordingMonitor(states);
             try
             {
                 monitor.Start();
