@@ -105,8 +105,9 @@ namespace ObdaDor.OutlookAddin.Controls
                     return;
                 }
                 // A selection that runs to the end of a paragraph includes its '\r'; the end is
-                // moved back one character so the mark does not end up in the link text.
-                if (new[] { '\r' }.Contains(originalSelection.Text[originalSelection.Text.Length - 1]))
+                // moved back one character so the mark does not end up in the link text. An
+                // insertion point reads as the character after it and is left where it is.
+                if (originalSelection.Start != originalSelection.End && new[] { '\r' }.Contains(originalSelection.Text[originalSelection.Text.Length - 1]))
                 {
                     originalSelection.MoveEnd(WdUnits.wdCharacter, -1);
                 }

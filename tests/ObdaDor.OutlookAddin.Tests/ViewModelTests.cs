@@ -35,6 +35,10 @@ namespace ObdaDor.OutlookAddin.Tests
             mail.Body = "See the deck here";
             mail.Display();
             Document document = _fixture.Outlook.ActiveInspector().WordEditor;
+            // Opening the pane with the cursor at the end of a line leaves the cursor there.
+            document.Application.Selection.SetRange(17, 17);
+            new CreateLinkUserControlViewModel();
+            Assert.Equal(17, document.Application.Selection.Start);
             document.Application.Selection.SetRange(8, 12);
 
             var ribbonUi = new RibbonUI();
