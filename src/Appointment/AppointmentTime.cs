@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Microsoft.Office.Interop.Outlook;
@@ -68,13 +69,13 @@ namespace ObdaDor.OutlookAddin.Appointment
                         TimeZoneInfo.FindSystemTimeZoneById(UserTimezoneId));
                 }
 
-                var startTimeString = appointmenItem.StartInStartTimeZone.ToString("HH:mm:ss");
+                var startTimeString = appointmenItem.StartInStartTimeZone.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
                 // The date comes from the start-zone time, like the clock time, and is not
                 // zero-padded, e.g. "2024-3-5".
                 var startDateString = appointmenItem.StartInStartTimeZone.Year + @"-" +
                                       appointmenItem.StartInStartTimeZone.Month + @"-" + appointmenItem.StartInStartTimeZone.Day;
 
-                var endTimeString = endTime.ToString("HH:mm:ss");
+                var endTimeString = endTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
                 var endDateString = endTime.Year + @"-" +
                                     endTime.Month + @"-" + endTime.Day;
 

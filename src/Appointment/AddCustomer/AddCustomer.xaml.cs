@@ -22,7 +22,11 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
         public bool IsInternal { get; set; }
         private readonly AddCustomerModel _addCustomerModel = new AddCustomerModel();
         private bool _dontSearch;
-        private string _savedCompanyId;
+        /// <summary>
+        /// The id of the company picked in the box; it becomes CompanyId only on save, so closing
+        /// the dialog any other way keeps the saved one.
+        /// </summary>
+        private string _selectedCompanyId;
 
         public AddCustomer()
         {
@@ -66,7 +70,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             // Checking the box raises InternalCheckBoxChanged, which disables the box and replaces
             // its text with "Internal".
             MarkAsInternal.IsChecked = IsInternal = isInternal;
-            _savedCompanyId = CompanyId;
+            _selectedCompanyId = CompanyId;
         }
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -119,6 +123,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             // The typed text is taken as the name even if no list item was selected, so CompanyId
             // may stay at an older value or null.
             CompanyName = companiesAutoCompleteBox.SearchText;
+            CompanyId = _selectedCompanyId;
             IsInternal =  MarkAsInternal.IsChecked != null && MarkAsInternal.IsChecked.Value;
 
             if (!IsInternal && string.IsNullOrEmpty(CompanyName))
@@ -132,8 +137,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             // Canceled is set only when nothing was chosen before, so cancelling an edit of an
-            // existing choice keeps it, with the id it was saved with.
-            CompanyId = _savedCompanyId;
+            // existing choice keeps it.
             if (string.IsNullOrEmpty(CompanyName) && !IsInternal)
             {
                 Canceled = true;
@@ -149,9 +153,9 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             _dontSearch = true;
             var autoCompleteBox = sender as RadAutoCompleteBox;
             if (autoCompleteBox != null && autoCompleteBox.SelectedItem != null)
-                CompanyId = ((Company) autoCompleteBox.SelectedItem).Id;
+                _selectedCompanyId = ((Company) autoCompleteBox.SelectedItem).Id;
             else
-                CompanyId = null;
+                _selectedCompanyId = null;
         }
 
         private void CompaniesSearchTextChanged(object sender, EventArgs e)
@@ -198,7 +202,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
                         {
                             // With no suggestions left, the id is blanked so a previous selection
                             // does not stick to free text.
-                            CompanyId = string.Empty;
+                            _selectedCompanyId = string.Empty;
                         }
                     }
                 });
