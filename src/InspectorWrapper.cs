@@ -115,7 +115,7 @@ namespace ObdaDor.OutlookAddin
         public void ResizeAddTemplateTaskPane(bool isExpanded)
         {            
             // Collapsed height is 160, larger than the 130 used for the other panes.
-            ResizeCustomTaskPane(_addTemplateTaskPane, isExpanded, 160, Constants.AddTemplateInitialHeight);
+            ResizeCustomTaskPane(_addTemplateTaskPane, isExpanded, Constants.AddTemplateCollapsedHeight, Constants.AddTemplateInitialHeight);
         }
 
         public void CloseCreateLinkTaskPane()
@@ -138,7 +138,7 @@ namespace ObdaDor.OutlookAddin
 
         public void ResizeCreateLinkTaskPane(bool isExpanded)
         {           
-            ResizeCustomTaskPane(_createLinkTaskPane, isExpanded, 130, Constants.CreateLinkInitialHeight);
+            ResizeCustomTaskPane(_createLinkTaskPane, isExpanded, Constants.CreateLinkCollapsedHeight, Constants.CreateLinkInitialHeight);
         }
 
         public void CloseSelectCompanyTaskPane()
@@ -161,7 +161,7 @@ namespace ObdaDor.OutlookAddin
 
         public void ResizeSelectCompanyTaskPane(bool isExpanded)
         {           
-            ResizeCustomTaskPane(_selectCompanyTaskPane, isExpanded, 130, Constants.SelectCompanyInitialHeight);
+            ResizeCustomTaskPane(_selectCompanyTaskPane, isExpanded, Constants.SelectCompanyCollapsedHeight, Constants.SelectCompanyInitialHeight);
         }
 
         

@@ -31,7 +31,7 @@ namespace ObdaDor.OutlookAddin
             // details link is offered.
             if (notification.NotificationType == Notification.Type.DATA_MESSAGE_VIEWED)
             {
-                Line1 = "Your message was opened";
+                Line1 = Constants.NOTIFICATION_EMAIL_OPEN;
                 Line2 = notification.CompanyName;
                 Line3 = notification.Subject;
                 DisplayDetails = false;

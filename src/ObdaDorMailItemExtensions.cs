@@ -26,52 +26,52 @@ namespace ObdaDor.OutlookAddin
 
     public static void InitiatedCreateLink(this OutlookMailItem mailItem, bool value = true)
     {
-      UserProperty userProperty = mailItem.UserProperties["InitiatedCreateLinkObdaDor"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_CREATE_LINK];
       // The property is created as a yes/no type first so the assignment below always has a
       // target.
       if (userProperty == null)
-        mailItem.UserProperties.Add("InitiatedCreateLinkObdaDor", OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
-      mailItem.UserProperties["InitiatedCreateLinkObdaDor"].Value = value;
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.INITIATED_CREATE_LINK, OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
+      mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_CREATE_LINK].Value = value;
     }
 
     public static void InitiatedAddTemplate(this OutlookMailItem mailItem, bool value = true)
     {
-      UserProperty userProperty = mailItem.UserProperties["InitiatedAddTemplateObdaDor"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_ADDTEMPLATE];
       if (userProperty == null)
-        mailItem.UserProperties.Add("InitiatedAddTemplateObdaDor", OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
-      mailItem.UserProperties["InitiatedAddTemplateObdaDor"].Value = value;
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.INITIATED_ADDTEMPLATE, OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
+      mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_ADDTEMPLATE].Value = value;
     }
 
     public static void InitiatedSelectCompany(this OutlookMailItem mailItem, bool value = true)
     {
-      UserProperty userProperty = mailItem.UserProperties["InitiatedSelectCompanyObdaDor"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_SELECTCOMPANY];
       if (userProperty == null)
-        mailItem.UserProperties.Add("InitiatedSelectCompanyObdaDor", OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
-      mailItem.UserProperties["InitiatedSelectCompanyObdaDor"].Value = value;
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.INITIATED_SELECTCOMPANY, OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
+      mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_SELECTCOMPANY].Value = value;
     }
 
     public static bool DidInitiateCreateLink(this OutlookMailItem mailItem)
     {
-      UserProperty userProp = mailItem.UserProperties["InitiatedCreateLinkObdaDor"];
+      UserProperty userProp = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_CREATE_LINK];
       return userProp != null ? (bool)userProp.Value : false;
     }
 
     public static bool DidInitiateAddTemplate(this OutlookMailItem mailItem)
     {
-      UserProperty userProp = mailItem.UserProperties["InitiatedAddTemplateObdaDor"];
+      UserProperty userProp = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_ADDTEMPLATE];
       return userProp != null ? (bool)userProp.Value : false;
     }
 
     public static bool DidInitiateSelectCompany(this OutlookMailItem mailItem)
     {
-      UserProperty userProp = mailItem.UserProperties["InitiatedSelectCompanyObdaDor"];
+      UserProperty userProp = mailItem.UserProperties[Constants.MailItemUserProperties.INITIATED_SELECTCOMPANY];
       return userProp != null ? (bool)userProp.Value : false;
     }
 
     public static bool GetSendCompanyInfo(this OutlookMailItem mailItem)
     {
       var ret = false;
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorSendCompanyInfo"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SEND_COMPANY_INFO];
       if (userProperty != null)
       {
         // Only the exact text "YES" counts; any other value, including "yes", reads as false.
@@ -82,7 +82,7 @@ namespace ObdaDor.OutlookAddin
     }
     public static void SetShouldTrack(this OutlookMailItem mailItem, bool track)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorShouldTrack"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_TRACK];
       // A false value is not written when the property is missing, so the item gets no new user
       // property and GetShouldTrack keeps returning null.
       if (userProperty == null && !track)
@@ -90,15 +90,15 @@ namespace ObdaDor.OutlookAddin
 
       if (userProperty == null)
       {
-        mailItem.UserProperties.Add("ObdaDorShouldTrack", OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.SHOULD_TRACK, OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
       }
 
-      mailItem.UserProperties["ObdaDorShouldTrack"].Value = track;
+      mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_TRACK].Value = track;
     }
 
     public static void SetShouldLogToCrm(this OutlookMailItem mailItem, bool logToCrm)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorLogToCRM"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM];
       // Same rule as tracking: false alone never creates the property, and GetShouldlogToCrm keeps
       // returning null.
       if (userProperty == null && !logToCrm)
@@ -106,50 +106,50 @@ namespace ObdaDor.OutlookAddin
 
       if (userProperty == null)
       {
-        mailItem.UserProperties.Add("ObdaDorLogToCRM", OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM, OlUserPropertyType.olYesNo, Type.Missing, Type.Missing);
       }
 
-      mailItem.UserProperties["ObdaDorLogToCRM"].Value = logToCrm;
+      mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM].Value = logToCrm;
     }
 
     public static void SendCompanyInfo(this OutlookMailItem mailItem, string send)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorSendCompanyInfo"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SEND_COMPANY_INFO];
       if (userProperty == null)
       {
-        mailItem.UserProperties.Add("ObdaDorSendCompanyInfo", OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.SEND_COMPANY_INFO, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
 
-      mailItem.UserProperties["ObdaDorSendCompanyInfo"].Value = send;
+      mailItem.UserProperties[Constants.MailItemUserProperties.SEND_COMPANY_INFO].Value = send;
     }
 
     public static void SetCompany(this OutlookMailItem mailItem, string name, string id, string info)
     {
-      UserProperty id1 = mailItem.UserProperties["ObdaDorCompanyId"];
+      UserProperty id1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
       if (id1 == null)
       {
-        mailItem.UserProperties.Add("ObdaDorCompanyId", OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_ID, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
-      mailItem.UserProperties["ObdaDorCompanyId"].Value = id;
+      mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID].Value = id;
 
-      UserProperty name1 = mailItem.UserProperties["ObdaDorCompanyName"];
+      UserProperty name1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
       if (name1 == null)
       {
-        mailItem.UserProperties.Add("ObdaDorCompanyName", OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_NAME, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
-      mailItem.UserProperties["ObdaDorCompanyName"].Value = name;
+      mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME].Value = name;
 
-      UserProperty info1 = mailItem.UserProperties["ObdaDorCompanyInfo"];
+      UserProperty info1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
       if (info1 == null)
       {
-        mailItem.UserProperties.Add("ObdaDorCompanyInfo", OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_INFO, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
-      mailItem.UserProperties["ObdaDorCompanyInfo"].Value = info;
+      mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO].Value = info;
     }
 
     public static string GetCompanyName(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties["ObdaDorCompanyName"];
+      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
       if (name != null)
       {
         var s = (string)name.Value;
@@ -168,7 +168,7 @@ namespace ObdaDor.OutlookAddin
     }
     public static string GetCompanyInfo(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties["ObdaDorCompanyInfo"];
+      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
       if (name != null)
       {
         var s = (string)name.Value;
@@ -186,7 +186,7 @@ namespace ObdaDor.OutlookAddin
     }
     public static string GetCompanyId(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties["ObdaDorCompanyId"];
+      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
       if (name != null)
       {
         var s = (string)name.Value;
@@ -204,14 +204,14 @@ namespace ObdaDor.OutlookAddin
 
     public static bool? GetShouldTrack(this OutlookMailItem mailItem)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorShouldTrack"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_TRACK];
       // Null means the flag was never set, which differs from an explicit false.
       return userProperty == null ? (bool?)null : (bool)userProperty.Value;
     }
 
     public static bool? GetShouldlogToCrm(this OutlookMailItem mailItem)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorLogToCRM"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM];
       return userProperty == null ? (bool?)null : (bool)userProperty.Value;
     }
 
@@ -222,7 +222,7 @@ namespace ObdaDor.OutlookAddin
 
       // Reads the named MAPI property on the item as a nullable bool; a missing or non-boolean
       // value becomes null and is treated as false below.
-      var contentAlreadyForcesTnef = mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B") as bool?;
+      var contentAlreadyForcesTnef = mailItem.PropertyAccessor.GetProperty(Constants.OutlookProperties.USE_TNEF) as bool?;
 
       // Only clears the flag when the item already forces TNEF and carries at least one user
       // property; the flag is cleared once, on the first user property whose name appears in
@@ -233,7 +233,7 @@ namespace ObdaDor.OutlookAddin
         {
           if (OBDADOR_USERPROPERTY_NAMES.Contains(prop.Name))
           {
-            mailItem.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B", false);
+            mailItem.PropertyAccessor.SetProperty(Constants.OutlookProperties.USE_TNEF, false);
             break;
           }
         }
@@ -242,8 +242,8 @@ namespace ObdaDor.OutlookAddin
 
     public static bool ShouldSendToObdaDor(this OutlookMailItem mailItem)
     {
-      UserProperty track = mailItem.UserProperties["ObdaDorShouldTrack"];
-      UserProperty logToCrm = mailItem.UserProperties["ObdaDorLogToCRM"];
+      UserProperty track = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_TRACK];
+      UserProperty logToCrm = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM];
       var previewLinks = mailItem.GetPreviewLinks();
       var templateAdvancedOptions = mailItem.GetTemplateAdvancedOptions();
 
@@ -317,7 +317,7 @@ namespace ObdaDor.OutlookAddin
 
     public static IEnumerable<string> GetPreviewLinks(this OutlookMailItem mailItem)
     {
-      UserProperty userProperty = mailItem.UserProperties["ObdaDorPreviewLinks"];
+      UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.PREVIEW_LINKS];
       // Links are stored as one '|'-separated string, so "a|b" yields two entries; an empty stored
       // string yields one empty entry, which still counts as a link in ShouldSendToObdaDor.
       return userProperty != null ? ((string)userProperty.Value).Split('|') : new string[0];
@@ -325,24 +325,24 @@ namespace ObdaDor.OutlookAddin
 
     public static void AddPreviewLink(this OutlookMailItem mailItem, string pitchId)
     {
-      if (mailItem.UserProperties["ObdaDorPreviewLinks"] == null)
+      if (mailItem.UserProperties[Constants.MailItemUserProperties.PREVIEW_LINKS] == null)
       {
-        mailItem.UserProperties.Add("ObdaDorPreviewLinks", OlUserPropertyType.olText, Type.Missing, Type.Missing);
-        mailItem.UserProperties["ObdaDorPreviewLinks"].Value = pitchId;
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.PREVIEW_LINKS, OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties[Constants.MailItemUserProperties.PREVIEW_LINKS].Value = pitchId;
         return;
       }
 
-      UserProperty existingLinks = mailItem.UserProperties["ObdaDorPreviewLinks"];
+      UserProperty existingLinks = mailItem.UserProperties[Constants.MailItemUserProperties.PREVIEW_LINKS];
 
       // Appends with a '|' separator; a pitchId that itself contains '|' will be split into
       // several links when read back.
       existingLinks.Value =
-          String.Format("{0}|{1}", (string)mailItem.UserProperties["ObdaDorPreviewLinks"].Value, pitchId);
+          String.Format("{0}|{1}", (string)mailItem.UserProperties[Constants.MailItemUserProperties.PREVIEW_LINKS].Value, pitchId);
     }
 
     public static TemplateAdvancedOptions GetTemplateAdvancedOptions(this OutlookMailItem mailItem)
     {
-      UserProperty existingOptions = mailItem.UserProperties["ObdaDorTemplateSettings"];
+      UserProperty existingOptions = mailItem.UserProperties[Constants.MailItemUserProperties.TEMPLATE_SETTINGS];
 
       // A property holding null or an empty string deserializes to null, so the options then count
       // as absent.
@@ -351,15 +351,15 @@ namespace ObdaDor.OutlookAddin
 
     public static void SetTemplateAdvancedOptions(this OutlookMailItem mailItem, TemplateAdvancedOptions templateAdvancedOptions)
     {
-      if (mailItem.UserProperties["ObdaDorTemplateSettings"] == null)
+      if (mailItem.UserProperties[Constants.MailItemUserProperties.TEMPLATE_SETTINGS] == null)
       {
-        mailItem.UserProperties.Add("ObdaDorTemplateSettings", OlUserPropertyType.olText, Type.Missing, Type.Missing);
+        mailItem.UserProperties.Add(Constants.MailItemUserProperties.TEMPLATE_SETTINGS, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
 
       // Passing null stores null but keeps the property on the item.
       string value = (templateAdvancedOptions == null) ? null : JsonConvert.SerializeObject(templateAdvancedOptions);
 
-      mailItem.UserProperties["ObdaDorTemplateSettings"].Value = value;
+      mailItem.UserProperties[Constants.MailItemUserProperties.TEMPLATE_SETTINGS].Value = value;
     }
 
   }

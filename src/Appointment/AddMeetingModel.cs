@@ -153,7 +153,7 @@ namespace ObdaDor.OutlookAddin.Appointment
                 // Whitespace-only body and location count as empty and skip the warning.
                 if (!string.IsNullOrWhiteSpace(appointmentItem.Body) || !(string.IsNullOrWhiteSpace(appointmentItem.Location)))
                 {
-                    var yesNo = MessageBox.Show("You are about to overwrite any text you have entered in the location and body of your email.\n\nDo you wish to continue?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
+                    var yesNo = MessageBox.Show(Constants.OVERWRITE_APPOINTMENT, "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                     return yesNo == MessageBoxResult.Yes;
                 }
             }

@@ -152,7 +152,7 @@ namespace ObdaDor.OutlookAddin.Controls
                 {
                     // On a failed or faulted task the handler reports it and the list stays empty,
                     // so Result is never read from a failed task.
-                    if (UIErrorHandler.HandledError(forwardingOptions, "An error occured while retrieving lead forms. "))
+                    if (UIErrorHandler.HandledError(forwardingOptions, Constants.ERROR_QUERY_LEADFORM))
                     {
                         return;
                     }

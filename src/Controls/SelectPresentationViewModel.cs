@@ -188,7 +188,7 @@ namespace ObdaDor.OutlookAddin.Controls
             presentationTask.ContinueWith(presentations =>
             {
                 // On a failed search the current list stays as it is.
-                if (presentations.HandledError("An error occured while searching assets. ")) return;
+                if (presentations.HandledError(Constants.ERROR_SEARCH_PRESENTATIONS)) return;
 
                 var presentationsResult = presentations.Result;
 
@@ -259,7 +259,7 @@ namespace ObdaDor.OutlookAddin.Controls
                     if (uploadFile.IsFaulted)
                     {
                         UIErrorHandler.HandledError(uploadFile.Exception,
-                            "We're sorry, there was a problem with your upload. Please make sure it is an accepted file type and try again.");
+                            Constants.CANNOT_UPLOAD);
                         IsBusy = false;
                         return;
                     }

@@ -7,7 +7,7 @@ namespace ObdaDor.OutlookAddin.Proxy
 	public class InvalidObdaDorCredentialsException : Exception
 	{
 		public InvalidObdaDorCredentialsException()
-			: base("The current ObdaDor credentials are invalid.")
+			: base(ErrorMessage.INVALID_CREDENTIALS)
 		{
 			Logger.Error(this);
 		}
@@ -17,7 +17,7 @@ namespace ObdaDor.OutlookAddin.Proxy
 		/// space.
 		/// </summary>
 		public InvalidObdaDorCredentialsException(string message)
-			: base(string.Format("{0} {1}", "The current ObdaDor credentials are invalid.", message))
+			: base(string.Format("{0} {1}", ErrorMessage.INVALID_CREDENTIALS, message))
 		{
 			Logger.Error(this);
 		}

@@ -21,7 +21,7 @@ namespace ObdaDor.OutlookAddin.Proxy
 		/// no spaces.
 		/// </summary>
 		public ObdaDorApiMissingFieldException(params string[] missingFields)
-			: base(string.Format("Missing the following required fields: {0}", string.Join(",", missingFields)))
+			: base(string.Format(ErrorMessage.MISSING_FIELD_FORMAT, string.Join(",", missingFields)))
 		{
 			Logger.Error(this);
 		}

@@ -58,11 +58,11 @@ namespace ObdaDor.OutlookAddin.Proxy
                     Logger.Info("TryThrowObdaDorException error code is not null");
                     // Comparisons are ordinal and case-sensitive, so an error code in any other
                     // casing falls through to the generic ObdaDorApiException.
-                    if (errorCodeNode.Value == "INVALID_USER")
+                    if (errorCodeNode.Value == ErrorCodes.INVALID_USER)
                     {
                         throw new InvalidObdaDorCredentialsException(errorMsgNode != null ? errorMsgNode.Value : "");
                     }
-                    if (errorCodeNode.Value == "EXPIRED_TOKEN")
+                    if (errorCodeNode.Value == ErrorCodes.EXPIRED_TOKEN)
                     {
                         // The flag decides between one refresh with a retry and expiring the
                         // token. While it is set, the caller keeps the original error reply
@@ -78,7 +78,7 @@ namespace ObdaDor.OutlookAddin.Proxy
                             Globals.ThisAddIn.CredentialCache.ExpireAuthToken();
                         }
                     }
-                    else if (errorCodeNode.Value == "INVALID_FIELD")
+                    else if (errorCodeNode.Value == ErrorCodes.REQUIRED_FIELD)
                     {
                         // Only the XML path fills responseDoc; a JSON reply's fields are read
                         // from its errors.

@@ -78,7 +78,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
             if (!string.IsNullOrEmpty(apptWrapper.Body) || !string.IsNullOrEmpty(apptWrapper.Location))
             {
                 var result = MessageBox.Show(
-                    "You are about to overwrite any text you have entered in the body and location of your meeting.\n\nDo you wish to continue?",
+                    Constants.OVERWRITE_CLERSLIDE_MEETING_BODY,
                     "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                 if (result == MessageBoxResult.Yes)
                 {

@@ -64,34 +64,33 @@ namespace ObdaDor.OutlookAddin.Ribbon
             {
                 // While disconnected, every control shows this connection hint in place of its own
                 // tip.
-                return
-                    "Outlook is unable to connect to ObdaDor. This may be due to your computer's internet proxy server settings, firewall settings in Windows or on your company's network, or Windows Group Policy settings that limit how your computer can connect to the internet. Please contact your IT administrator for more information.";
+                return Constants.OFFLINE_SUPERTIP;
             }
 
             switch (control.Id)
             {
                 case "createLink":
                 case "createLinkInline":
-                    return "Add assets link to your ObdaDor email.";
+                    return Constants.CREATE_LINK_SUPERTIP;
                 case "addTemplate":
                 case "addTemplateInline":
-                    return "Add a template to your ObdaDor email.";
+                    return Constants.USE_TEMPLATE_SUPERTIP;
                 case "track":
                 case "trackInline":
-                    return "Track this email with ObdaDor and receive notifications when this email is opened or assets is viewed.";
+                    return Constants.TRACK_SUPERTIP;
                 case "crm":
-                    return "Log email message to CRM. Use Select Customer to select CRM Account, Opportunity or Lead associated with this email.";
+                    return Constants.CRM_SUPERTIP;
                 case "newCreateLink":
-                    return "Send an email with a Trackable Link & Use ObdaDor Email Templates.";
+                    return Constants.NEW_CREATE_LINK_SUPERTIP;
                 case "startLivePitch":
-                    return "Start a new ObdaDor Meeting.";
+                    return Constants.START_LIVE_PITCH_SUPERTIP;
                 case "userSettings":
-                    return "Edit ObdaDor settings.";
+                    return Constants.SETTINGS_SUPERTIP;
                 case "notifications":
-                    return "Display/Hide Notification Center.";
+                    return Constants.NOTIFICATIONS_SUPERTIP;
                 case "selectCompany":
                 case "selectCompanyInline":
-                    return "Enter Company name or select CRM Account, Opportunity or Lead associated with this email.";
+                    return Constants.SELECT_COMPANY;
                 default:
                     return "";
             }

@@ -37,7 +37,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
                     // Outlook 2007 gets a short tooltip and other versions get the full network
                     // troubleshooting text.
                     var tip = Globals.ThisAddIn.Application.GetOutlookVersion() ==
-                              OutlookVersion.Outlook2007 ? "Outlook is unable to connect to ObdaDor." : "Outlook is unable to connect to ObdaDor. This may be due to your computer's internet proxy server settings, firewall settings in Windows or on your company's network, or Windows Group Policy settings that limit how your computer can connect to the internet. Please contact your IT administrator for more information.";
+                              OutlookVersion.Outlook2007 ? Constants.OFFLINE_SUPERTIP_OFFICE2007 : Constants.OFFLINE_SUPERTIP;
                     // The tooltip is cleared when enabled so the connection warning shows only
                     // while the buttons are disabled.
                     _startLivePitchButton.TooltipText = enable ? "" : tip;

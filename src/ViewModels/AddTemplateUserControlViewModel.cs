@@ -242,7 +242,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
         {
             UpdateMessageWithTemplate();
         }
-        public bool ShouldContinueOverwriteMessage(string message = "You are about to overwrite any text you have entered in the subject and body of your email.\n\nDo you wish to continue?")
+        public bool ShouldContinueOverwriteMessage(string message = Constants.OVERWRITE_TEMPLATE)
         {
             var mailItem = Globals.ThisAddIn.CurrentMailItem;
             if (mailItem == null)
@@ -340,7 +340,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             // selection has text; other layouts always go through ShouldContinueOverwriteMessage.
             if (Layout.ToString() == PLAIN_TEXT_TEMPLATE_LABEL && HasSelected(mailItem))
             {
-                bool hasContinue = ShouldContinueOverwriteMessage("You are about to overwrite selected content you have entered in the body of your email.\n\nDo you wish to continue?");
+                bool hasContinue = ShouldContinueOverwriteMessage(Constants.OVERWRITE_PLAIN_TEXT_TEMPLATE);
                 if (!hasContinue)
                 {
                     return false;
@@ -356,7 +356,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             }//if layout is not Plain Text and is not a re/fw mail
             else if (Layout.ToString() != PLAIN_TEXT_TEMPLATE_LABEL && isReplyOrForwardMail())
             {
-                var hasContinue = ShouldContinueOverwriteMessage("You are about to overwrite any text you have entered in the body of your email.\n\nDo you wish to continue?");
+                var hasContinue = ShouldContinueOverwriteMessage(Constants.OVERWRITE_TEMPLATE_BODY);
                 if (!hasContinue)
                 {
                     return false;
@@ -610,7 +610,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             {
                 if (SelectPresentationVm.IsBusy)
                 {
-                    this.LightBoxVm.ShowLightbox("Please wait while we upload your assets.");
+                    this.LightBoxVm.ShowLightbox(Constants.UPLOAD_MESSAGE);
                 }
                 else
                 {

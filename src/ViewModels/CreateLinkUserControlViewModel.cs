@@ -56,7 +56,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             if (e.PropertyName == "IsBusy")
             {
                 if(SelectPresentationViewModel.IsBusy)
-                    LightBoxVm.ShowLightbox("Please wait while we upload your assets.");
+                    LightBoxVm.ShowLightbox(Constants.UPLOAD_MESSAGE);
                 else
                     LightBoxVm.HideLightbox();
             }
@@ -81,7 +81,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 // through the WPF dispatcher.
                 _obdaDorProxy.CreatePitchAsync(advancedOptions, Globals.ThisAddIn.CurrentMailItem.EntryID, Globals.ThisAddIn.CurrentMailItem.Companies, ids.ToArray()).ContinueWith(presentation =>
                 {
-                    if (UIErrorHandler.HandledError(presentation, "An error occured while creating link. "))
+                    if (UIErrorHandler.HandledError(presentation, Constants.ERROR_CREATE_LINK))
                         return;
 
                     // An empty or whitespace-only link text falls back to showing the raw link

@@ -227,7 +227,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             var notifications = (IEnumerable<Notification>)e.Result;
             // A full page of 25 suggests more may follow; an exact multiple of 25 costs one extra,
             // empty request.
-            _moreRecords = notifications.Count() == 25;
+            _moreRecords = notifications.Count() == ObdaDorProxy.NotificationsPageSize;
 
             Application.Current.Dispatcher.Invoke(() => AddNotifications(notifications, true));
         }

@@ -74,7 +74,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     // Over 100 characters the pane stays open, so the user can shorten the text.
                     if (companySearchText.Length > 100)
                     {
-                        MessageBox.Show("This value is too long. The maximum number of characters is: 100");
+                        MessageBox.Show(Constants.ERROR_COMPANY_NAME_TOO_LONG);
                         return;
                     }
 

@@ -81,7 +81,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
                     if (!saved)
                     {
-                        UIErrorHandler.HandledError("Credentials could not be saved.");
+                        UIErrorHandler.HandledError(Constants.CREDENTIALS_COULD_NOT_SAVE);
                         return;
                     }
                     
@@ -99,7 +99,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             }
             else if(match != Match.Empty)
             {
-                UIErrorHandler.HandledError("Credentials could not be saved.");
+                UIErrorHandler.HandledError(Constants.CREDENTIALS_COULD_NOT_SAVE);
                 return;
             }
             else

@@ -105,13 +105,13 @@ namespace ObdaDor.OutlookAddin.Views
         {
             var readValue = (bool)value;
             // A true value gives a light grey background and false gives white.
-            return readValue ? "#F5F5F5" : "#FFFFFF";
+            return readValue ? Constants.NOTIFICATION_COLOR_READ : Constants.NOTIFICATION_COLOR_UNREAD;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            return (string)value == "#F5F5F5";
+            return (string)value == Constants.NOTIFICATION_COLOR_READ;
         }
     }
 
@@ -142,13 +142,13 @@ namespace ObdaDor.OutlookAddin.Views
             if (new[] { Notification.Type.PITCH_VIEWED, Notification.Type.OFFLINE_EMAIL_VIEWED }.Contains(notificationType))
             {
                 return isRead
-                    ? (ImageSource)ResourceDictionary["emailOpenGray"]
-                    : (ImageSource)ResourceDictionary["emailOpenBlue"];
+                    ? (ImageSource)ResourceDictionary[Constants.NOTIFICATION_EMAIL_OPEN_ICON_GRAY]
+                    : (ImageSource)ResourceDictionary[Constants.NOTIFICATION_EMAIL_OPEN_ICON_BLUE];
             }
 
             return isRead
-                    ? (ImageSource)ResourceDictionary["pitchViewedGray"]
-                    : (ImageSource)ResourceDictionary["pitchViewedBlue"];
+                    ? (ImageSource)ResourceDictionary[Constants.NOTIFICATION_VIEW_ALERT_ICON_GRAY]
+                    : (ImageSource)ResourceDictionary[Constants.NOTIFICATION_VIEW_ALERT_ICON_BLUE];
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,

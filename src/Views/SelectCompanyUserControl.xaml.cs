@@ -136,7 +136,7 @@ namespace ObdaDor.OutlookAddin.Views
                     // Returns early when the task faulted, so Result is never read from a failed
                     // task.
                     if (UIErrorHandler.HandledError(companiesPreResult,
-                        "An error occured while retrieving companies. "))
+                        Constants.ERROR_QUERY_COMPANIES))
                     {
                         return;
                     }

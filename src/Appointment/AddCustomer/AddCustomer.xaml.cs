@@ -174,7 +174,7 @@ namespace ObdaDor.OutlookAddin.Appointment.AddCustomer
             .ContinueWith(companiesPreResult =>
             {
                 // On error the helper reports it and no list update happens.
-                if (UIErrorHandler.HandledError(companiesPreResult, "An error occured while retrieving companies. "))
+                if (UIErrorHandler.HandledError(companiesPreResult, Constants.ERROR_QUERY_COMPANIES))
                     return;
 
                 var companiesResult = companiesPreResult.Result;
