@@ -46,8 +46,7 @@ namespace ObdaDor.OutlookAddin {
         private string GetCompanyName() {
             if (!string.IsNullOrEmpty(company_info) && company_info.Contains("Opportunity:")) {
 				string infoExtract = company_info.Replace("Opportunity:", "Opp:");
-                string companyNameResult = this.company_name + " (" + infoExtract + ")";
-                return companyNameResult;
+                return this.company_name + " (" + infoExtract + ")";
             }
             return company_name;
         }

@@ -54,17 +54,10 @@ namespace ObdaDor.OutlookAddin
             var configFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Assembly.GetExecutingAssembly().GetName().Name + ".dll");
             var outlookConfig = ConfigurationManager.OpenExeConfiguration(configFilePath);
 
-            var keepAlive = true;
-            _ = keepAlive.ToString();
-            // Only probes for KeepAlive; the value is not used here, and the constructor call
-            // below reads the key directly.
-            try { _ = outlookConfig.AppSettings.Settings["KeepAlive"].Value; } catch {}
-
-            var isLogEnabled = false;
-            var isLogEnabledStr = isLogEnabled.ToString();
+            var isLogEnabled = false.ToString();
             // The optional logging keys fall back to defaults when missing: logging off, not
             // console-only, empty path, Error level.
-            try { isLogEnabledStr = outlookConfig.AppSettings.Settings["IsLogEnabled"].Value; } catch {}
+            try { isLogEnabled = outlookConfig.AppSettings.Settings["IsLogEnabled"].Value; } catch {}
 
             var logToConsoleOnly = false.ToString();
             try { logToConsoleOnly = outlookConfig.AppSettings.Settings["LogToConsoleOnly"].Value; } catch {}
@@ -77,7 +70,7 @@ namespace ObdaDor.OutlookAddin
 
             // These keys are required; a missing one makes the indexer return null and throws
             // here.
-            var outlookSettings = new Settings(outlookConfig.AppSettings.Settings["ClientName"].Value,
+            return new Settings(outlookConfig.AppSettings.Settings["ClientName"].Value,
                outlookConfig.AppSettings.Settings["ApiVersion"].Value,
                outlookConfig.AppSettings.Settings["ClientType"].Value,
                outlookConfig.AppSettings.Settings["DeviceType"].Value,
@@ -88,10 +81,8 @@ namespace ObdaDor.OutlookAddin
                 outlookConfig.AppSettings.Settings["UploadFilterString"].Value,
                 userSettings,
                 outlookConfig.AppSettings.Settings["ObdaDorNotificationDetailsUrl"].Value,
-                outlookConfig.AppSettings.Settings["ObdaDorNotificationCompanyUrl"].Value, isLogEnabledStr,
+                outlookConfig.AppSettings.Settings["ObdaDorNotificationCompanyUrl"].Value, isLogEnabled,
                 logToConsoleOnly, logPath, logLevel);
-
-            return outlookSettings;
         }
     }
 }

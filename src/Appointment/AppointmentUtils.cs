@@ -69,8 +69,7 @@ namespace ObdaDor.OutlookAddin.Appointment
             {
                 // The first "-xxxxxxxxxxxxxxxxxxxx-" match is the first 20-character block,
                 // because "cs" is too short to match.
-                var meetingId = Regex.Match(handlerEmail, @"-([a-zA-Z0-9]{20})-").Groups[1].Value;
-                return meetingId;
+                return Regex.Match(handlerEmail, @"-([a-zA-Z0-9]{20})-").Groups[1].Value;
             }
 
             return string.Empty;
@@ -82,8 +81,7 @@ namespace ObdaDor.OutlookAddin.Appointment
             if (IsHandlerEmail(handlerEmail))
             {
                 // Anchoring on "-handler@" picks the second 20-character block.
-                var userId = Regex.Match(handlerEmail, @"-([a-zA-Z0-9]{20})-(handler@)").Groups[1].Value;
-                return userId;
+                return Regex.Match(handlerEmail, @"-([a-zA-Z0-9]{20})-(handler@)").Groups[1].Value;
             }
 
             return string.Empty;

@@ -60,9 +60,7 @@ namespace ObdaDor.OutlookAddin.Proxy
                 new KeyValuePair<string, string>("refresh-token", refreshAuthToken),
             };
 
-            var response = MakeRequest("/api/client/token/refresh", requestParameters, HttpVerb.POST, "");
-
-            return response;
+            return MakeRequest("/api/client/token/refresh", requestParameters, HttpVerb.POST, "");
         }
     }
 }

@@ -108,8 +108,7 @@ namespace ObdaDor.OutlookAddin.Proxy
             if(client != null)
             {
                 Logger.Info("re-try to upload file after refresh token.");
-                IRestResponse retryresponse = client.Execute(request);
-                return retryresponse.Content;
+                return client.Execute(request).Content;
             }
             return Globals.ThisAddIn.ObdaDorProxy.ReTryLastRequest(resource, requestParameters, httpVerb);
         }

@@ -206,8 +206,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 // next load asks for that page again.
                 var getNotifications = proxy.GetNotificationsAsync(++_lastPage);
                 // Blocking on Result is acceptable here because this runs on the worker thread.
-                var results = getNotifications.Result;
-                e.Result = results;
+                e.Result = getNotifications.Result;
             }
             catch (Exception ex)
             {
