@@ -84,9 +84,9 @@ namespace ObdaDor.OutlookAddin
         /// </summary>
         private void taskPane_VisibleChanged(object sender, System.EventArgs e) 
         {
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("addTemplate");
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("createLink");
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("selectCompany");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("addTemplate");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("createLink");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("selectCompany");
         }
 
         /// <summary>

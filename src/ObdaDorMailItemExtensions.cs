@@ -99,7 +99,7 @@ namespace ObdaDor.OutlookAddin
     public static void SetShouldLogToCrm(this OutlookMailItem mailItem, bool logToCrm)
     {
       UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM];
-      // Same rule as tracking: false alone never creates the property, and GetShouldlogToCrm keeps
+      // Same rule as tracking: false alone never creates the property, and GetShouldLogToCrm keeps
       // returning null.
       if (userProperty == null && !logToCrm)
         return;
@@ -125,22 +125,22 @@ namespace ObdaDor.OutlookAddin
 
     public static void SetCompany(this OutlookMailItem mailItem, string name, string id, string info)
     {
-      UserProperty id1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
-      if (id1 == null)
+      UserProperty idProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
+      if (idProperty == null)
       {
         mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_ID, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
       mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID].Value = id;
 
-      UserProperty name1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
-      if (name1 == null)
+      UserProperty nameProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
+      if (nameProperty == null)
       {
         mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_NAME, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
       mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME].Value = name;
 
-      UserProperty info1 = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
-      if (info1 == null)
+      UserProperty infoProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
+      if (infoProperty == null)
       {
         mailItem.UserProperties.Add(Constants.MailItemUserProperties.COMPANY_INFO, OlUserPropertyType.olText, Type.Missing, Type.Missing);
       }
@@ -149,10 +149,10 @@ namespace ObdaDor.OutlookAddin
 
     public static string GetCompanyName(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
-      if (name != null)
+      dynamic userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_NAME];
+      if (userProperty != null)
       {
-        var s = (string)name.Value;
+        var s = (string)userProperty.Value;
 
         // The literal text "null" is treated the same as a missing value.
         if (s == "null")
@@ -168,10 +168,10 @@ namespace ObdaDor.OutlookAddin
     }
     public static string GetCompanyInfo(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
-      if (name != null)
+      dynamic userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_INFO];
+      if (userProperty != null)
       {
-        var s = (string)name.Value;
+        var s = (string)userProperty.Value;
 
         if (s == "null")
           return string.Empty;
@@ -186,10 +186,10 @@ namespace ObdaDor.OutlookAddin
     }
     public static string GetCompanyId(this OutlookMailItem mailItem)
     {
-      dynamic name = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
-      if (name != null)
+      dynamic userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.COMPANY_ID];
+      if (userProperty != null)
       {
-        var s = (string)name.Value;
+        var s = (string)userProperty.Value;
 
         if (s == "null")
           return string.Empty;
@@ -209,7 +209,7 @@ namespace ObdaDor.OutlookAddin
       return userProperty == null ? (bool?)null : (bool)userProperty.Value;
     }
 
-    public static bool? GetShouldlogToCrm(this OutlookMailItem mailItem)
+    public static bool? GetShouldLogToCrm(this OutlookMailItem mailItem)
     {
       UserProperty userProperty = mailItem.UserProperties[Constants.MailItemUserProperties.SHOULD_LOG_TO_CRM];
       return userProperty == null ? (bool?)null : (bool)userProperty.Value;

@@ -29,7 +29,7 @@ namespace ObdaDor.OutlookAddin
 
         public event EventHandler ConnectedChanged;
 
-        public IRibbonUI MRibbonUi { get; set; }
+        public IRibbonUI RibbonUi { get; set; }
         public Settings Settings { get; private set; }
         public ICredentialCache CredentialCache { get; private set; }
         public IObdaDorProxy ObdaDorProxy { get; private set; }
@@ -196,9 +196,9 @@ namespace ObdaDor.OutlookAddin
                     _obdaDorToolbar.Enable(connected);
                 }
             }
-            else if (MRibbonUi != null)
+            else if (RibbonUi != null)
             {
-                MRibbonUi.Invalidate();
+                RibbonUi.Invalidate();
             }
         }
 
@@ -289,9 +289,9 @@ namespace ObdaDor.OutlookAddin
 
         private void NotificationCenterTaskPane_VisibleChanged(object sender, EventArgs e)
         {
-            if (MRibbonUi != null)
+            if (RibbonUi != null)
             {
-                MRibbonUi.InvalidateControl("notifications");
+                RibbonUi.InvalidateControl("notifications");
             }
         }
 

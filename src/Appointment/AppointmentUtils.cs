@@ -122,10 +122,10 @@ namespace ObdaDor.OutlookAddin.Appointment
         /// </summary>
         public static void InvalidateAddMeetingCtrl()
         {
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("ObdaDorMeetingInfo");
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("AddCustomer");
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("StartMeeting");
-            Globals.ThisAddIn.MRibbonUi.InvalidateControl("CancelMeeting");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("ObdaDorMeetingInfo");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("AddCustomer");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("StartMeeting");
+            Globals.ThisAddIn.RibbonUi.InvalidateControl("CancelMeeting");
         }
     }
 }

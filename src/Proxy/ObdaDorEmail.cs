@@ -54,7 +54,7 @@ namespace ObdaDor.OutlookAddin.Proxy
             var recipients = mailItem.GetRecipients();
             var templateAdvancedOptions = mailItem.GetTemplateAdvancedOptions();
             bool track = mailItem.GetShouldTrack() ?? false;
-            bool logToCrm = mailItem.GetShouldlogToCrm() ?? false;
+            bool logToCrm = mailItem.GetShouldLogToCrm() ?? false;
             var companyName = mailItem.GetCompanyName();
             var companyId = mailItem.GetCompanyId();
             var companyInfo = mailItem.GetCompanyInfo();

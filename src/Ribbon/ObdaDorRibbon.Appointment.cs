@@ -38,8 +38,8 @@ namespace ObdaDor.OutlookAddin.Ribbon
                 var id = Globals.ThisAddIn.ObjGenerator.GetId(appointmentItem, out newMeeting);
                 if (Globals.ThisAddIn.ObdaDorMeetingInfo.ContainsKey(id.ToString()))
                 {
-                    AddMeetingModel _csMeetingInput = Globals.ThisAddIn.ObdaDorMeetingInfo[id.ToString()];
-                    _csMeetingInput.ShowAddCustomer(false);
+                    AddMeetingModel meetingModel = Globals.ThisAddIn.ObdaDorMeetingInfo[id.ToString()];
+                    meetingModel.ShowAddCustomer(false);
                 }
             }
 
@@ -67,22 +67,22 @@ namespace ObdaDor.OutlookAddin.Ribbon
                 return;
             }
 
-            var apptWrapper = inspector.CurrentItem as AppointmentItem;
-            if (apptWrapper == null)
+            var appointmentItem = inspector.CurrentItem as AppointmentItem;
+            if (appointmentItem == null)
             {
                 return;
             }
 
             // The body and location are cleared only after the user agrees to lose existing text.
             // When both are empty, nothing is cleared at all.
-            if (!string.IsNullOrEmpty(apptWrapper.Body) || !string.IsNullOrEmpty(apptWrapper.Location))
+            if (!string.IsNullOrEmpty(appointmentItem.Body) || !string.IsNullOrEmpty(appointmentItem.Location))
             {
                 var result = MessageBox.Show(
                     Constants.OVERWRITE_CLERSLIDE_MEETING_BODY,
                     "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                 if (result == MessageBoxResult.Yes)
                 {
-                    _appointmentRibbonHelper.ClearMeetingItemInfo(apptWrapper);
+                    _appointmentRibbonHelper.ClearMeetingItemInfo(appointmentItem);
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
             {
                 // The control is invalidated so the ribbon asks AddTemplate_IsPressed again and
                 // the button goes back to unpressed after a failed login.
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("addTemplate");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("addTemplate");
                 return;
             }
             var inspectorWrapper = GetInspectorWrapperInContext(control);
@@ -69,7 +69,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
         {
             if (!Globals.ThisAddIn.LoginIfNotConnected())
             {
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("createLink");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("createLink");
                 return;
             }
             var inspectorWrapper = GetInspectorWrapperInContext(control);
@@ -113,7 +113,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
         {
             if (!Globals.ThisAddIn.LoginIfNotConnected())
             {
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("selectCompany");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("selectCompany");
                 return;
             }
             var inspectorWrapper = GetInspectorWrapperInContext(control);
@@ -178,9 +178,9 @@ namespace ObdaDor.OutlookAddin.Ribbon
             }
             // Same pattern as tracking: the item's own choice wins over the user default, and the
             // result is stored on the item.
-            var shouldlogToCrm = mailItem.GetShouldlogToCrm() ?? Globals.ThisAddIn.Settings.UserSettings.LogToCrm;
-            mailItem.SetShouldLogToCrm(shouldlogToCrm);
-            return shouldlogToCrm;
+            var shouldLogToCrm = mailItem.GetShouldLogToCrm() ?? Globals.ThisAddIn.Settings.UserSettings.LogToCrm;
+            mailItem.SetShouldLogToCrm(shouldLogToCrm);
+            return shouldLogToCrm;
         }
 
         public void Track_Click(IRibbonControl control, bool pressed)
@@ -189,7 +189,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
             {
                 // The button is redrawn from Track_IsPressed so it shows the stored state after a
                 // failed login.
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("track");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("track");
                 return;
             }
             var mailItem = GetMailItemInContext(control);
@@ -205,7 +205,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
         {
             if (!Globals.ThisAddIn.LoginIfNotConnected())
             {
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("crm");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("crm");
                 return;
             }
             var mailItem = GetMailItemInContext(control);

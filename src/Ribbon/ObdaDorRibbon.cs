@@ -44,7 +44,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
         public void Ribbon_Load(IRibbonUI ribbonUi)
         {
             // The ribbon is stored globally so handlers in other classes can invalidate controls.
-            Globals.ThisAddIn.MRibbonUi = ribbonUi;
+            Globals.ThisAddIn.RibbonUi = ribbonUi;
             _appointmentRibbonHelper = new AppointmentRibbonHelper();
         }
 
@@ -125,7 +125,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
                 Globals.ThisAddIn.Settings.UserSettings.Reload();
                 Globals.ThisAddIn.Settings.UserSettings.IsSettingsClicked = true;
                 Globals.ThisAddIn.Settings.UserSettings.Save();
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("userSettings");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("userSettings");
             }
 
         }

@@ -19,21 +19,21 @@ namespace ObdaDor.OutlookAddin.Ribbon
                 oldMenu.Delete(true);
             }
 
-            _obdaDorMenuBar = (CommandBarPopup)menuBar.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, menuBar.Controls.Count + 1, true);
-            _obdaDorMenuBar.Caption = Constants.OUTLOOK2007_COMMANDBAR_CAPTION;
-            _obdaDorMenuBar.Tag = Constants.OUTLOOK2007_COMMANDBAR_MENU_TAG;
+            _obdaDorMenu = (CommandBarPopup)menuBar.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, menuBar.Controls.Count + 1, true);
+            _obdaDorMenu.Caption = Constants.OUTLOOK2007_COMMANDBAR_CAPTION;
+            _obdaDorMenu.Tag = Constants.OUTLOOK2007_COMMANDBAR_MENU_TAG;
 
             _sendLinkButton = AddMenuButton(Constants.OUTLOOK2007_COMMANDBAR_CREATE_LINK, createLinkButton_Click);
             _startLivePitchButton = AddMenuButton(Constants.OUTLOOK2007_COMMANDBAR_START_LIVE_PITCH, startLivePitchButton_Click);
             _notificationsButton = AddMenuButton(Constants.OUTLOOK2007_COMMANDBAR_NOTIFICATION_CENTER, notificationsButton_Click);
             _settingsButton = AddMenuButton(Constants.OUTLOOK2007_COMMANDBAR_SETTINGS, settingsButton_Click);
 
-            _obdaDorMenuBar.Visible = true;
+            _obdaDorMenu.Visible = true;
         }
 
         private CommandBarButton AddMenuButton(string caption, _CommandBarButtonEvents_ClickEventHandler click)
         {
-            var button = (CommandBarButton)_obdaDorMenuBar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            var button = (CommandBarButton)_obdaDorMenu.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
             button.Caption = caption;
             button.Style = MsoButtonStyle.msoButtonCaption;
             button.Click += click;

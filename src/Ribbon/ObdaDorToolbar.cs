@@ -11,7 +11,7 @@ namespace ObdaDor.OutlookAddin.Ribbon
 {
     public partial class ObdaDorToolbar
     {
-        private CommandBarPopup _obdaDorMenuBar;
+        private CommandBarPopup _obdaDorMenu;
 
         private CommandBarButton _notificationsButton;
         private CommandBarButton _sendLinkButton;

@@ -496,7 +496,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                   AdvancedOptionsVm.InviteVID = templateBody.Result.InviteVID;
 
                                                   mailItem.SetShouldLogToCrm(true);
-                                                  Globals.ThisAddIn.MRibbonUi.InvalidateControl("crm");
+                                                  Globals.ThisAddIn.RibbonUi.InvalidateControl("crm");
 
                                                   // Settings are saved only after a successful insert,
                                                   // and before the pane closes.

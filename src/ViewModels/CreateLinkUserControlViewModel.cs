@@ -114,7 +114,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                         // then the ribbon's "crm" control is refreshed to show the new state.
                         mailItem.AddPreviewLink(presentation.Result.PreviewLinkId);
                         mailItem.SetShouldLogToCrm(true);
-                        Globals.ThisAddIn.MRibbonUi.InvalidateControl("crm");
+                        Globals.ThisAddIn.RibbonUi.InvalidateControl("crm");
                     }
                     CloseWindow(true);
                 });

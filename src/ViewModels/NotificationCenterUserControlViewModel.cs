@@ -127,9 +127,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
                     // Refreshes the ribbon's "notifications" control only when the unread count
                     // changes, not on every poll.
-                    if (lastCount != _lastUnreadNotificationCount && Globals.ThisAddIn.MRibbonUi != null)
+                    if (lastCount != _lastUnreadNotificationCount && Globals.ThisAddIn.RibbonUi != null)
                     {
-                        Globals.ThisAddIn.MRibbonUi.InvalidateControl("notifications");
+                        Globals.ThisAddIn.RibbonUi.InvalidateControl("notifications");
                     }
 
                     // Fetches the newest page only while the panel is shown and something is

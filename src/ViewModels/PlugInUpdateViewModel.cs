@@ -118,7 +118,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 Globals.ThisAddIn.Settings.UserSettings.Save();
             }
 
-            if (Globals.ThisAddIn.MRibbonUi != null) Globals.ThisAddIn.MRibbonUi.InvalidateControl("userSettings");
+            if (Globals.ThisAddIn.RibbonUi != null) Globals.ThisAddIn.RibbonUi.InvalidateControl("userSettings");
         }
 
         private void CheckAvailableUpdates(object sender, EventArgs e)

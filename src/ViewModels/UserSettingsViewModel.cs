@@ -240,8 +240,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
             // Invalidate controls if this is not Outlook 2007
             if (ApplicationExtension.GetOutlookVersion(Globals.ThisAddIn.Application) != OutlookVersion.Outlook2007)
             {
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("track");
-                Globals.ThisAddIn.MRibbonUi.InvalidateControl("crm");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("track");
+                Globals.ThisAddIn.RibbonUi.InvalidateControl("crm");
             }
         }
 

@@ -105,7 +105,7 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.True(ribbon.Track_IsPressed(track));
             Assert.False(ribbon.CRM_IsPressed(crm));
             Assert.True(mail.GetShouldTrack());
-            Assert.Null(mail.GetShouldlogToCrm());
+            Assert.Null(mail.GetShouldLogToCrm());
 
             ribbon.Track_Click(track, false);
             ribbon.CRM_Click(crm, true);

@@ -55,7 +55,7 @@ namespace ObdaDor.OutlookAddin.Tests
             Assert.Equal("deck", hyperlink.TextToDisplay);
             Assert.Contains("deckVID=" + asset.PresentationId, hyperlink.Address);
             Assert.DoesNotContain("deckVID[]=", hyperlink.Address);
-            Assert.True(mail.GetShouldlogToCrm());
+            Assert.True(mail.GetShouldLogToCrm());
             Assert.True(mail.ShouldSendToObdaDor());
             mail.Close(OlInspectorClose.olDiscard);
         }

@@ -70,8 +70,8 @@ namespace ObdaDor.OutlookAddin.Ribbon.RibbonHelpers
             Inspector insp = Globals.ThisAddIn.Application.ActiveInspector();
             if (insp.CurrentItem is AppointmentItem)
             {
-                AppointmentItem mailItem = insp.CurrentItem as AppointmentItem;
-                RemoveAppointmentItem(mailItem);
+                AppointmentItem appointmentItem = insp.CurrentItem as AppointmentItem;
+                RemoveAppointmentItem(appointmentItem);
             }
             else if (insp.CurrentItem is MeetingItem)
             {
