@@ -11,14 +11,14 @@ namespace ObdaDor.OutlookAddin.Proxy
 
         [DataMember(Name = "result")] public CategorizedTemplatesResult Result { get; set; }
 
-        public static CategorizedTemplates Parse(string obj)
+        public static CategorizedTemplates Parse(string json)
         {
             var serializer = new DataContractJsonSerializer(typeof (CategorizedTemplates));
             // The JSON text is written to an in-memory stream because the serializer reads only
             // from streams.
             var stream = new MemoryStream();
             var writer = new StreamWriter(stream);
-            writer.Write(obj);
+            writer.Write(json);
             writer.Flush();
             // Rewound so the serializer reads from the start of the written text.
             stream.Position = 0;

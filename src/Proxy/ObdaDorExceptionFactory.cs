@@ -67,7 +67,7 @@ namespace ObdaDor.OutlookAddin.Proxy
                         // The flag decides between one refresh with a retry and expiring the
                         // token. While it is set, the caller keeps the original error reply
                         // unchanged.
-                        if (!Globals.ThisAddIn.CredentialCache.RefreshAuthToken)
+                        if (!Globals.ThisAddIn.CredentialCache.IsRefreshingAuthToken)
                         {
                             Logger.Info("Trying to refresh token");
                             response = TryRefreshToken(resource, requestParameters, httpVerb, client, request);

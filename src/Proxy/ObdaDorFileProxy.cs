@@ -42,13 +42,13 @@ namespace ObdaDor.OutlookAddin.Proxy
 
     public class ObdaDorFileProxy : AuthenticatedBaseObdaDorProxy, IObdaDorFileProxy
     {
-        private readonly String _baseUrl;
+        private readonly String _uploadUrl;
 
-        public ObdaDorFileProxy(string baseUrl, ICredentialCache credentialCache, List<KeyValuePair<string, string>> baseRequestParameters)
+        public ObdaDorFileProxy(string uploadUrl, ICredentialCache credentialCache, List<KeyValuePair<string, string>> baseRequestParameters)
             : base(credentialCache, baseRequestParameters)
         {
-           // May be empty; getClient then falls back to the inherited base URL.
-           _baseUrl = baseUrl;
+           // May be empty; GetClient then falls back to the inherited base URL.
+           _uploadUrl = uploadUrl;
         }
 
         public Task UploadFileAsync(string uploadId, string filePath)
@@ -61,7 +61,7 @@ namespace ObdaDor.OutlookAddin.Proxy
                 // parameters.
                 var requestParameters = new List<KeyValuePair<string, string>>(BaseRequestParameters);
                 requestParameters.Add(new KeyValuePair<string, string>("uploadID", uploadId));
-                var client = getClient();
+                var client = GetClient();
 
                 var encodedQueryString = StringifyAndEncode(requestParameters);
                 var requestUrl = string.Format("/upload/api/upload_deck?{0}", encodedQueryString);
@@ -101,7 +101,7 @@ namespace ObdaDor.OutlookAddin.Proxy
 
                 var requestParameters = new List<KeyValuePair<string, string>>(BaseRequestParameters);
                 requestParameters.Add(new KeyValuePair<string, string>("uploadID", uploadId));
-                var client = getClient();
+                var client = GetClient();
 
                 var encodedQueryString = StringifyAndEncode(requestParameters);
                 var requestUrl = string.Format("/upload/xml/file_upload_status?{0}", encodedQueryString);
@@ -139,14 +139,14 @@ namespace ObdaDor.OutlookAddin.Proxy
         /// <summary>
         /// An empty or whitespace upload URL uses the base URL instead.
         /// </summary>
-        public RestClient getClient()
+        public RestClient GetClient()
         {
-            if (String.IsNullOrWhiteSpace(_baseUrl))
+            if (String.IsNullOrWhiteSpace(_uploadUrl))
             {
                 return new RestClient(BaseUrl);
             }
 
-            return new RestClient(_baseUrl);
+            return new RestClient(_uploadUrl);
         }
 
         

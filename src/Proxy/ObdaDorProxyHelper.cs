@@ -17,42 +17,42 @@ namespace ObdaDor.OutlookAddin.Proxy
             var recipients = email.GetRecipients();
             // True when the message has any recipient at all, including ones of a type that none
             // of the loops below add.
-            bool addedRecepients = recipients.Count() > 0;
-            string recipient;
-            foreach (var recepient in recipients.Where(x => x.Type == RecipientType.To))
+            bool hasRecipients = recipients.Count() > 0;
+            string toEntry;
+            foreach (var recipient in recipients.Where(x => x.Type == RecipientType.To))
             {
-                recipient = null;
-                if (!string.IsNullOrEmpty(recepient.RecipientName))
+                toEntry = null;
+                if (!string.IsNullOrEmpty(recipient.RecipientName))
                 {
-                    recipient = recepient.RecipientName + " ";
+                    toEntry = recipient.RecipientName + " ";
                 }
                 // To entries read "Name <address>", or just "<address>" when the display name is
                 // empty, since the null prefix concatenates as nothing.
-                recipient = recipient + "<" + recepient.EmailAddress + ">";
+                toEntry = toEntry + "<" + recipient.EmailAddress + ">";
                 // The Contains check matches key and value together, so the same address can still
                 // appear under To, Cc and Bcc.
-                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_to[]", recipient)))
+                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_to[]", toEntry)))
                 {
-                    requestParameters.Add(new KeyValuePair<string, string>("email_to[]", recipient));
+                    requestParameters.Add(new KeyValuePair<string, string>("email_to[]", toEntry));
                 }
             }
             // Cc and Bcc send the bare address, without the display name.
-            foreach (var recepient in recipients.Where(x => x.Type == RecipientType.Cc))
+            foreach (var recipient in recipients.Where(x => x.Type == RecipientType.Cc))
             {
-                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_cc[]", recepient.EmailAddress)))
+                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_cc[]", recipient.EmailAddress)))
                 {
-                    requestParameters.Add(new KeyValuePair<string, string>("email_cc[]", recepient.EmailAddress));
+                    requestParameters.Add(new KeyValuePair<string, string>("email_cc[]", recipient.EmailAddress));
                 }
             }
-            foreach (var recepient in recipients.Where(x => x.Type == RecipientType.Bcc))
+            foreach (var recipient in recipients.Where(x => x.Type == RecipientType.Bcc))
             {
-                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_bcc[]", recepient.EmailAddress)))
+                if (!requestParameters.Contains(new KeyValuePair<string, string>("email_bcc[]", recipient.EmailAddress)))
                 {
-                    requestParameters.Add(new KeyValuePair<string, string>("email_bcc[]", recepient.EmailAddress));
+                    requestParameters.Add(new KeyValuePair<string, string>("email_bcc[]", recipient.EmailAddress));
                 }
             }
 
-            return addedRecepients;
+            return hasRecipients;
 
         }
 
@@ -81,8 +81,8 @@ namespace ObdaDor.OutlookAddin.Proxy
                 AddCompanyInfo("company_name", companyName, ref requestParameters);
                 AddCompanyInfo("company_id", companyId, ref requestParameters);
 
-                bool addedRecepients = AddRecipients(email, ref requestParameters);
-                if (!string.IsNullOrEmpty(companyName) || !string.IsNullOrEmpty(companyId) || addedRecepients)
+                bool hasRecipients = AddRecipients(email, ref requestParameters);
+                if (!string.IsNullOrEmpty(companyName) || !string.IsNullOrEmpty(companyId) || hasRecipients)
                     return true;
             }
             return false;

@@ -17,22 +17,22 @@ namespace ObdaDor.OutlookAddin.Util
             AuthObdaDorProxy = authObdaDorProxy;
             _credentialManager = credentialManager;
 
-            var usernamePassword = _credentialManager.GetCredentials();
+            var storedCredential = _credentialManager.GetCredentials();
 
             // A stored base URL overrides the one passed in.
-            if (usernamePassword != null && !string.IsNullOrWhiteSpace(usernamePassword.BaseUrl))
+            if (storedCredential != null && !string.IsNullOrWhiteSpace(storedCredential.BaseUrl))
             {
-                BaseUrl = usernamePassword.BaseUrl;
+                BaseUrl = storedCredential.BaseUrl;
             }
 
             // Tokens are restored only for SSO credentials; otherwise the cache starts with no
             // token.
-            if (usernamePassword != null && usernamePassword.IsSso)
+            if (storedCredential != null && storedCredential.IsSso)
             {
-                _authToken = usernamePassword.AuthToken;
-                _refreshToken = usernamePassword.RefreshAuthToken;
-                _userVid = usernamePassword.UserVid;
-                Email = usernamePassword.Email;
+                _authToken = storedCredential.AuthToken;
+                _refreshToken = storedCredential.RefreshAuthToken;
+                _userVid = storedCredential.UserVid;
+                Email = storedCredential.Email;
             }
 
         }
@@ -42,7 +42,7 @@ namespace ObdaDor.OutlookAddin.Util
         public string BaseUrl { get; private set; }
         public string Email { get; private set; }
         public bool AuthTokenExpired { get; private set; }
-        public bool RefreshAuthToken { get; private set; }
+        public bool IsRefreshingAuthToken { get; private set; }
 
         public string GetAuthToken()
         {
@@ -63,7 +63,7 @@ namespace ObdaDor.OutlookAddin.Util
         {
             // Marks that a refresh is in progress; only a refresh response with a non-empty token
             // clears it.
-            RefreshAuthToken = true;
+            IsRefreshingAuthToken = true;
             var refreshTokenResponse = AuthObdaDorProxy.TryRefreshAuthToken(_authToken, _refreshToken);
             UpdateAuthToken(refreshTokenResponse);
         }
@@ -101,7 +101,7 @@ namespace ObdaDor.OutlookAddin.Util
             if (result)
             {
                 AuthTokenExpired = false;
-                RefreshAuthToken = false;
+                IsRefreshingAuthToken = false;
                 _authToken = authToken;
                 _refreshToken = refreshToken;
                 _userVid = userVid;
@@ -133,7 +133,7 @@ namespace ObdaDor.OutlookAddin.Util
             {
                 _authToken = authToken;
                 AuthTokenExpired = false;
-                RefreshAuthToken = false;
+                IsRefreshingAuthToken = false;
                 // The existing refresh token is persisted, since only the auth token comes back
                 // from a refresh.
                 _credentialManager.UpdateUserSettings(Email, _authToken, _refreshToken, _userVid, BaseUrl);

@@ -8,7 +8,7 @@ namespace ObdaDor.OutlookAddin.Util
         string BaseUrl { get; }
         string Email { get; }
         bool AuthTokenExpired { get; }
-        bool RefreshAuthToken { get; }
+        bool IsRefreshingAuthToken { get; }
         string GetAuthToken();
         string GetRefreshAuthToken();
         string GetUserVid();
