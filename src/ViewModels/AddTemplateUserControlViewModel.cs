@@ -21,7 +21,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
         private const string GUID_KEY_END_RGN = "49790EB904AA42498A0A00E97F7F98CE";
 
         private bool _hasListInTmpl;
-        private string _htmlpreview;
+        private string _htmlPreview;
         private EmailTemplate _selectedEmailTemplate;
         private ObservableCollection<EmailTemplate> _emailTemplates;
         private RelayCommand _insertTemplateCommand;
@@ -98,8 +98,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
         public string HtmlPreview
         {
-            get { return _htmlpreview; }
-            set { this.TryRaisePropertyChanged("HtmlPreview", ref _htmlpreview, value); }
+            get { return _htmlPreview; }
+            set { this.TryRaisePropertyChanged("HtmlPreview", ref _htmlPreview, value); }
         }
 
         public EmailTemplate SelectedEmailTemplate
@@ -118,8 +118,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     // Each change of template starts a new request; a slower answer for an earlier
                     // template is dropped.
                     var template = _selectedEmailTemplate;
-                    var emailTempalteDetailsTask = Globals.ThisAddIn.ObdaDorProxy.GetEmailTemplateDetailsAsync(_selectedEmailTemplate.TemplateId, Layout);
-                    emailTempalteDetailsTask.ContinueWith(emailTemplate =>
+                    var emailTemplateDetailsTask = Globals.ThisAddIn.ObdaDorProxy.GetEmailTemplateDetailsAsync(_selectedEmailTemplate.TemplateId, Layout);
+                    emailTemplateDetailsTask.ContinueWith(emailTemplate =>
                     {
                         if (UIErrorHandler.HandledError(emailTemplate))
                         {
@@ -266,23 +266,23 @@ namespace ObdaDor.OutlookAddin.ViewModels
         {
             try
             {
-                var ActiveInspector = Globals.ThisAddIn.Application.ActiveInspector();
-                if (ActiveInspector.IsWordMail())
+                var activeInspector = Globals.ThisAddIn.Application.ActiveInspector();
+                if (activeInspector.IsWordMail())
                 {
-                    Document doc = ActiveInspector.WordEditor;
+                    Document doc = activeInspector.WordEditor;
                     Microsoft.Office.Interop.Word.Selection sel = doc.Application.Selection;
 
-                    float CellWidth = sel.Cells.Width;
-                    float ColumnWidth = sel.Columns.Width;
+                    float cellWidth = sel.Cells.Width;
+                    float columnWidth = sel.Columns.Width;
 
                     // AutoFit works on the table at the current selection. If that shrinks both
                     // the cell and the column, the earlier widths are put back.
                     sel.Cells.AutoFit();
 
-                    if (sel.Cells.Width < CellWidth && sel.Columns.Width < ColumnWidth)
+                    if (sel.Cells.Width < cellWidth && sel.Columns.Width < columnWidth)
                     {
-                        sel.Cells.SetWidth(CellWidth, WdRulerStyle.wdAdjustFirstColumn);
-                        sel.Columns.SetWidth(ColumnWidth, WdRulerStyle.wdAdjustNone);
+                        sel.Cells.SetWidth(cellWidth, WdRulerStyle.wdAdjustFirstColumn);
+                        sel.Columns.SetWidth(columnWidth, WdRulerStyle.wdAdjustNone);
                     }
                 }
             }
@@ -296,15 +296,15 @@ namespace ObdaDor.OutlookAddin.ViewModels
         {
             try
             {
-                var new_inspector = Globals.ThisAddIn.Application.ActiveWindow();
-                if (new_inspector is Inspector)
+                var activeWindow = Globals.ThisAddIn.Application.ActiveWindow();
+                if (activeWindow is Inspector)
                 {
-                    Microsoft.Office.Interop.Outlook.Inspector inspector = new_inspector as Microsoft.Office.Interop.Outlook.Inspector;
-                    string subject = inspector.Caption;
+                    Inspector inspector = activeWindow as Inspector;
+                    string caption = inspector.Caption;
                     // A reply or forward is recognised only by the caption prefix "FW:" or "RE:".
                     // Localized prefixes or other casing count as a new mail, and any failure also
                     // gives false.
-                    if (subject.StartsWith("FW:") || subject.StartsWith("RE:"))
+                    if (caption.StartsWith("FW:") || caption.StartsWith("RE:"))
                     {
                         return true;
                     }
@@ -380,7 +380,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 // This fallback end (markup length plus cursor start) is used only when no word
                 // equals the end marker. Markup is longer than the text it renders, so the font
                 // range may then run past the inserted template.
-                int size = htmlBody.Length + beginSel;
+                int templateEnd = htmlBody.Length + beginSel;
                 foreach (Range word in doc.Range().Words)
                 {
                     // The end marker is searched for word by word after HTMLBody is reassigned.
@@ -388,14 +388,14 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     // marker itself is deleted from the document.
                     if (word.Text == GUID_KEY_END_RGN)
                     {
-                        size = word.Start;
+                        templateEnd = word.Start;
                         word.Delete();
                         break;
                     }
                 }
-                Font s = doc.Range(beginSel, size).Font;
-                s.Name = fontName;
-                s.Size = fontSize;
+                Font templateFont = doc.Range(beginSel, templateEnd).Font;
+                templateFont.Name = fontName;
+                templateFont.Size = fontSize;
             }
             catch (System.Exception e)
             {
@@ -464,7 +464,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                   /*Change the font of the Plain Text Template*/
                                                   if (Layout.ToString() == PLAIN_TEXT_TEMPLATE_LABEL)
                                                   {
-                                                      templateResult = GetFormatedPlainText(templateResult, mailItem, out textLength);
+                                                      templateResult = GetFormattedPlainText(templateResult, mailItem, out textLength);
                                                   }//if Layout Template is Plain text
 
                                                   // For a reply or forward the subject is left alone.
@@ -479,7 +479,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                                                       }
                                                   }//if not mail reply/forwad
 
-                                                  // This flag is set only by GetFormatedPlainText; for
+                                                  // This flag is set only by GetFormattedPlainText; for
                                                   // other layouts it stays false.
                                                   if (_hasListInTmpl)
                                                   {
@@ -529,7 +529,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             return bodyTag.Element("ul") != null || bodyTag.Element("ol") != null || bodyTag.Element("dl") != null;
         }
 
-        private string GetFormatedPlainText(string htmlBody, MailItem mailItem, out int textLength)
+        private string GetFormattedPlainText(string htmlBody, MailItem mailItem, out int textLength)
         {
             var cleanBody = new HtmlDocument();
             try
@@ -591,7 +591,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             {
                 if (this.TryRaisePropertyChanged("Layout", ref _layout, value))
                 {
-                    SaveSelctedLayoutType(_layout);
+                    SaveSelectedLayoutType(_layout);
                     GenerateInlinePreview();
                 }
             }
@@ -629,7 +629,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             return Layout.top;
         }
 
-        private void SaveSelctedLayoutType(Layout layoutType)
+        private void SaveSelectedLayoutType(Layout layoutType)
         {
             // Upgrade copies settings from an earlier installed build before this value is
             // overwritten and saved, once: only while this build has no layout saved.

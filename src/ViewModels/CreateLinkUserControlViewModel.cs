@@ -74,23 +74,23 @@ namespace ObdaDor.OutlookAddin.ViewModels
             if (currentSelection != null)
             {
                 var ids = SelectPresentationViewModel.SelectedPresentations.Where(x => x.IsSelected).Select(x => x.PresentationId);
-                var _obdaDorProxy = Globals.ThisAddIn.ObdaDorProxy;
+                var obdaDorProxy = Globals.ThisAddIn.ObdaDorProxy;
                 var advancedOptions = new AdvancedOptions(AdvancedOptionsViewModel);
 
                 // The continuation is not bound to the UI thread, which is why the pane is closed
                 // through the WPF dispatcher.
-                _obdaDorProxy.CreatePitchAsync(advancedOptions, Globals.ThisAddIn.CurrentMailItem.EntryID, Globals.ThisAddIn.CurrentMailItem.Companies, ids.ToArray()).ContinueWith(presentation =>
+                obdaDorProxy.CreatePitchAsync(advancedOptions, Globals.ThisAddIn.CurrentMailItem.EntryID, Globals.ThisAddIn.CurrentMailItem.Companies, ids.ToArray()).ContinueWith(previewLinkTask =>
                 {
-                    if (UIErrorHandler.HandledError(presentation, Constants.ERROR_CREATE_LINK))
+                    if (UIErrorHandler.HandledError(previewLinkTask, Constants.ERROR_CREATE_LINK))
                         return;
 
                     // An empty or whitespace-only link text falls back to showing the raw link
                     // itself.
-                    string insertedLabel = string.IsNullOrWhiteSpace(SelectPresentationViewModel.LinkText) ? presentation.Result.Link : SelectPresentationViewModel.LinkText;
+                    string insertedLabel = string.IsNullOrWhiteSpace(SelectPresentationViewModel.LinkText) ? previewLinkTask.Result.Link : SelectPresentationViewModel.LinkText;
 
 					// Only the first "deckVID[]=" parameter name is rewritten by this replace and
 					// the rest of the URL is kept as is.
-					string url = presentation.Result.Link.Replace("deckVID[]=","deckVID=");
+					string url = previewLinkTask.Result.Link.Replace("deckVID[]=","deckVID=");
 						
 					// A trailing paragraph mark or space is dropped from the selection so the
 					// hyperlink does not swallow it; selections of one character or less are left
@@ -112,7 +112,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     {
                         // The preview link is recorded on the mail and CRM logging is switched on,
                         // then the ribbon's "crm" control is refreshed to show the new state.
-                        mailItem.AddPreviewLink(presentation.Result.PreviewLinkId);
+                        mailItem.AddPreviewLink(previewLinkTask.Result.PreviewLinkId);
                         mailItem.SetShouldLogToCrm(true);
                         Globals.ThisAddIn.RibbonUi.InvalidateControl("crm");
                     }

@@ -57,10 +57,10 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     string apiResponse = await apiResponseTask;
 
                     // convert plugin version info into json and out put this to log
-                    dynamic j_apiResponse = JObject.Parse(apiResponse);
+                    dynamic jsonResponse = JObject.Parse(apiResponse);
                     // Any entry in "errors" means no update: the first one is logged and the
                     // method returns at once.
-                    foreach (dynamic error in j_apiResponse.errors)
+                    foreach (dynamic error in jsonResponse.errors)
                     {
                         Util.Logger.Info(error.ToString());
                         SetUpdateAvailable(false);
@@ -70,9 +70,9 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     
                     // An empty "result" returns without changing IsUpdateAvailable, so an earlier
                     // true stays set.
-                    if (string.IsNullOrEmpty(j_apiResponse.result.ToString())) return;
+                    if (string.IsNullOrEmpty(jsonResponse.result.ToString())) return;
 
-                    UriToDownload = j_apiResponse.result.ToString();
+                    UriToDownload = jsonResponse.result.ToString();
                     SetUpdateAvailable(true);
                 }
                 else

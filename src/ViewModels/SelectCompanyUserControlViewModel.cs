@@ -43,19 +43,19 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
         public void SetCompanyValues(string name, string id, string info)
         {
-            var activemail = Globals.ThisAddIn.CurrentMailItem;
-            if (activemail == null)
+            var activeMail = Globals.ThisAddIn.CurrentMailItem;
+            if (activeMail == null)
             {
                 return;
             }
 
-            activemail.SetCompany(name, id, info);
+            activeMail.SetCompany(name, id, info);
         }
 
         public void AcceptCompany()
         {
-            var activemail = Globals.ThisAddIn.CurrentMailItem;
-            if (activemail == null)
+            var activeMail = Globals.ThisAddIn.CurrentMailItem;
+            if (activeMail == null)
             {
                 return;
             }
@@ -63,8 +63,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
             var wrapper = Globals.ThisAddIn.ActiveInspectorWrapper;
             // Reads the selection straight from the task pane's autocomplete box. This assumes the
             // pane is open and holds a SelectCompanyUserControl.
-            var companyName = ((SelectCompanyUserControl)wrapper._selectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SelectedItem;
-            if (companyName == null)
+            var selectedCompany = ((SelectCompanyUserControl)wrapper._selectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SelectedItem;
+            if (selectedCompany == null)
             {
                 // With no list item chosen, typed text is accepted as a free-form company name
                 // with an empty id and empty info.
@@ -79,18 +79,18 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     }
 
                     SetCompanyValues(companySearchText, string.Empty, string.Empty);
-                    activemail.SendCompanyInfo("YES");
+                    activeMail.SendCompanyInfo("YES");
                 }
-                else if (string.IsNullOrEmpty(activemail.GetCompanyName()))
+                else if (string.IsNullOrEmpty(activeMail.GetCompanyName()))
                 {
-                    activemail.SendCompanyInfo("NO");
+                    activeMail.SendCompanyInfo("NO");
                 }
             }
             else
             {
                 // A selected item sends "YES" without calling SetCompanyValues here, so the
                 // company values must already have been set elsewhere.
-                activemail.SendCompanyInfo("YES");
+                activeMail.SendCompanyInfo("YES");
             }
 
             CloseWindow();
@@ -98,8 +98,8 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
         private void Cancel()
         {
-            var activemail = Globals.ThisAddIn.CurrentMailItem;
-            if (activemail == null)
+            var activeMail = Globals.ThisAddIn.CurrentMailItem;
+            if (activeMail == null)
             {
                 return;
             }
@@ -107,7 +107,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
             // Cancel clears any company already stored on the mail before reporting "NO".
             SetCompanyValues(string.Empty, string.Empty, string.Empty);
 
-            activemail.SendCompanyInfo("NO");
+            activeMail.SendCompanyInfo("NO");
 
             CloseWindow();
         }

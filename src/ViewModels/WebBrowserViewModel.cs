@@ -108,10 +108,10 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 // friendlier message, and the original markup is kept hidden inside it.
                 if (html.Contains("Navigation to the webpage was canceled"))
                 {
-                    var presentation = doc.IHTMLDocument2_body.innerHTML;
+                    var originalHtml = doc.IHTMLDocument2_body.innerHTML;
                     doc.IHTMLDocument2_body.innerHTML = 
                                            @"<center>Unable to connect to ObdaDor. If connection to your email service is available, you can continue to send and receive emails without ObdaDor functionality</center>
-                                                        <div style='display: none;'>" + presentation + "</div>" ; 
+                                                        <div style='display: none;'>" + originalHtml + "</div>" ; 
                 }
 
 
