@@ -14,7 +14,7 @@ namespace ObdaDor.OutlookAddin.Appointment
         /// <summary>
         /// Lock shared by all instances so only one Add Customer dialog opens at a time.
         /// </summary>
-        private static readonly object CurrentAddCustomerWindow = new object();
+        private static readonly object AddCustomerDialogLock = new object();
         public string Description { get; private set; }
         public string InviteVid { get; private set; }
         public string CompanyId { get; private set; }
@@ -113,7 +113,7 @@ namespace ObdaDor.OutlookAddin.Appointment
             _addCustomer = null;
             try
             {
-                lock (CurrentAddCustomerWindow)
+                lock (AddCustomerDialogLock)
                 {
                     // The dialog is a WPF window, so it is built and shown on the dispatcher
                     // thread even when called from elsewhere.

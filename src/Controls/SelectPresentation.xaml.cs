@@ -34,7 +34,7 @@ namespace ObdaDor.OutlookAddin.Controls
                     selectedPresentationsTextBlock.SetValue(Grid.RowProperty, 0);
                     selectedPresentationsListBox.SetValue(Grid.RowProperty, 0);
                     selectedPresentationsListBox.Margin = new Thickness(0, 0, 0, 15);
-                    uploadButtonPanel.SetValue(Grid.RowProperty, 2);
+                    uploadButton.SetValue(Grid.RowProperty, 2);
 
                     firstRow.Height = new GridLength(1, GridUnitType.Auto);
                     firstRow.MinHeight = 30.0;
@@ -58,7 +58,7 @@ namespace ObdaDor.OutlookAddin.Controls
                 this._showLinkText = value;
                 if (this._showLinkText == false)
                 {
-                    textToDislayTextBlock.Visibility = Visibility.Collapsed;
+                    textToDisplayTextBlock.Visibility = Visibility.Collapsed;
                     textToDisplayTextBox.Visibility = Visibility.Collapsed;
                     textToDisplayWatermarkBlock.Visibility = Visibility.Collapsed;
                 }

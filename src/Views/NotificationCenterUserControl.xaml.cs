@@ -87,9 +87,9 @@ namespace ObdaDor.OutlookAddin.Views
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var isError = (bool)value;
+            var isViewed = (bool)value;
             // A true value gives normal weight and false gives bold.
-            return isError ? FontWeights.Normal : FontWeights.Bold;
+            return isViewed ? FontWeights.Normal : FontWeights.Bold;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
@@ -103,9 +103,9 @@ namespace ObdaDor.OutlookAddin.Views
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var readValue = (bool)value;
+            var isRead = (bool)value;
             // A true value gives a light grey background and false gives white.
-            return readValue ? Constants.NOTIFICATION_COLOR_READ : Constants.NOTIFICATION_COLOR_UNREAD;
+            return isRead ? Constants.NOTIFICATION_COLOR_READ : Constants.NOTIFICATION_COLOR_UNREAD;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,

@@ -106,10 +106,10 @@ namespace ObdaDor.OutlookAddin.Views
             // flag makes the result of that search be ignored.
             dontSearch = true;
 
-            var action = sender as RadAutoCompleteBox;
-            if (action.SelectedItem != null)
+            var autoCompleteBox = sender as RadAutoCompleteBox;
+            if (autoCompleteBox.SelectedItem != null)
             {
-                SetCompanyValues(((Company)action.SelectedItem).Name, ((Company)action.SelectedItem).Id, ((Company)action.SelectedItem).Info);
+                SetCompanyValues(((Company)autoCompleteBox.SelectedItem).Name, ((Company)autoCompleteBox.SelectedItem).Id, ((Company)autoCompleteBox.SelectedItem).Info);
             }
             else
             {
@@ -119,9 +119,9 @@ namespace ObdaDor.OutlookAddin.Views
 
         private void companiesSearchTextChanged(object sender, EventArgs e)
         {
-            var action = sender as RadAutoCompleteBox;
+            var autoCompleteBox = sender as RadAutoCompleteBox;
             // An empty search text empties the list at once without calling the proxy.
-            if (action.SearchText.Length <
+            if (autoCompleteBox.SearchText.Length <
                         1)
             {
                 // No search runs to drop a result, so a pending drop from a selection ends here.
@@ -130,7 +130,7 @@ namespace ObdaDor.OutlookAddin.Views
                 return;
             }
             var proxy = Globals.ThisAddIn.ObdaDorProxy;
-            proxy.GetCompaniesAsync(action.SearchText)
+            proxy.GetCompaniesAsync(autoCompleteBox.SearchText)
                 .ContinueWith(companiesPreResult =>
                 {
                     // Returns early when the task faulted, so Result is never read from a failed
