@@ -18,7 +18,7 @@ namespace ObdaDor.OutlookAddin
         private const int PollTimeMsConnected = 8000;
         private readonly IObdaDorProxy _proxy;
         private bool _connected;
-        private bool _start;
+        private bool _started;
         private CancellationTokenSource _stop = new CancellationTokenSource();
 
         public ConnectionMonitor(IObdaDorProxy proxy)
@@ -51,9 +51,9 @@ namespace ObdaDor.OutlookAddin
         public void Start()
         {
             // Guards against starting a second polling loop while one is running.
-            if (!_start)
+            if (!_started)
             {
-                _start = true;
+                _started = true;
                 // Each loop has its own stop signal, so a loop still sleeping after a Stop cannot
                 // outlive it or undo a later one.
                 _stop = new CancellationTokenSource();
@@ -73,7 +73,7 @@ namespace ObdaDor.OutlookAddin
             // The loop only sees this between polls, so stopping can take up to one ping timeout
             // plus a full poll interval.
             _stop.Cancel();
-            _start = false;
+            _started = false;
         }
 
         private void PollForConnectionChanges(CancellationToken stop)

@@ -11,7 +11,7 @@ namespace ObdaDor.OutlookAddin
     {
         private CustomTaskPane _addTemplateTaskPane;
         private CustomTaskPane _createLinkTaskPane;
-        public CustomTaskPane _selectCompanyTaskPane;
+        public CustomTaskPane SelectCompanyTaskPane;
         private Inspector inspector;
 
         public InspectorWrapper(Inspector inspector)
@@ -51,7 +51,7 @@ namespace ObdaDor.OutlookAddin
 
         public void CreateSelectCompanyTaskPane()
         {
-            _selectCompanyTaskPane = CreateTaskPane(new ObdaDor.Outlookaddin.SelectCompanyUserControl(), "Select Company", Constants.SelectCompanyInitialHeight);
+            SelectCompanyTaskPane = CreateTaskPane(new ObdaDor.Outlookaddin.SelectCompanyUserControl(), "Select Company", Constants.SelectCompanyInitialHeight);
         }
 
         private CustomTaskPane CreateTaskPane(UserControl control, string title, int initialHeight)
@@ -143,25 +143,25 @@ namespace ObdaDor.OutlookAddin
 
         public void CloseSelectCompanyTaskPane()
         {
-            if (_selectCompanyTaskPane != null)
+            if (SelectCompanyTaskPane != null)
             {
-                ((IEmbeddedWpf)_selectCompanyTaskPane.Control).HideWpf();
-                _selectCompanyTaskPane.Visible = false;                
-                Globals.ThisAddIn.CustomTaskPanes.Remove(_selectCompanyTaskPane);
-                _selectCompanyTaskPane.VisibleChanged -= taskPane_VisibleChanged;
-                _selectCompanyTaskPane.Dispose();
-                _selectCompanyTaskPane = null;
+                ((IEmbeddedWpf)SelectCompanyTaskPane.Control).HideWpf();
+                SelectCompanyTaskPane.Visible = false;                
+                Globals.ThisAddIn.CustomTaskPanes.Remove(SelectCompanyTaskPane);
+                SelectCompanyTaskPane.VisibleChanged -= taskPane_VisibleChanged;
+                SelectCompanyTaskPane.Dispose();
+                SelectCompanyTaskPane = null;
             }
         }
 
         public bool IsSelectCompanyTaskPaneVisible()
         {
-            return _selectCompanyTaskPane == null ? false : _selectCompanyTaskPane.Visible;
+            return SelectCompanyTaskPane == null ? false : SelectCompanyTaskPane.Visible;
         }
 
         public void ResizeSelectCompanyTaskPane(bool isExpanded)
         {           
-            ResizeCustomTaskPane(_selectCompanyTaskPane, isExpanded, Constants.SelectCompanyCollapsedHeight, Constants.SelectCompanyInitialHeight);
+            ResizeCustomTaskPane(SelectCompanyTaskPane, isExpanded, Constants.SelectCompanyCollapsedHeight, Constants.SelectCompanyInitialHeight);
         }
 
         

@@ -52,36 +52,36 @@ namespace ObdaDor.OutlookAddin
         {
             // Reads the config that belongs to this add-in assembly, not Outlook's own exe config.
             var configFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Assembly.GetExecutingAssembly().GetName().Name + ".dll");
-            var outlookConfig = ConfigurationManager.OpenExeConfiguration(configFilePath);
+            var addInConfig = ConfigurationManager.OpenExeConfiguration(configFilePath);
 
             var isLogEnabled = false.ToString();
             // The optional logging keys fall back to defaults when missing: logging off, not
             // console-only, empty path, Error level.
-            try { isLogEnabled = outlookConfig.AppSettings.Settings["IsLogEnabled"].Value; } catch {}
+            try { isLogEnabled = addInConfig.AppSettings.Settings["IsLogEnabled"].Value; } catch {}
 
             var logToConsoleOnly = false.ToString();
-            try { logToConsoleOnly = outlookConfig.AppSettings.Settings["LogToConsoleOnly"].Value; } catch {}
+            try { logToConsoleOnly = addInConfig.AppSettings.Settings["LogToConsoleOnly"].Value; } catch {}
 
             var logPath = string.Empty;
-            try { logPath = outlookConfig.AppSettings.Settings["LogPath"].Value; } catch {}
+            try { logPath = addInConfig.AppSettings.Settings["LogPath"].Value; } catch {}
 
             var logLevel = Util.Logger.MessageType.Error.ToString();
-            try { logLevel = outlookConfig.AppSettings.Settings["LogLevel"].Value; } catch { }
+            try { logLevel = addInConfig.AppSettings.Settings["LogLevel"].Value; } catch { }
 
             // These keys are required; a missing one makes the indexer return null and throws
             // here.
-            return new Settings(outlookConfig.AppSettings.Settings["ClientName"].Value,
-               outlookConfig.AppSettings.Settings["ApiVersion"].Value,
-               outlookConfig.AppSettings.Settings["ClientType"].Value,
-               outlookConfig.AppSettings.Settings["DeviceType"].Value,
-                outlookConfig.AppSettings.Settings["RequestTimeout"].Value,
-                outlookConfig.AppSettings.Settings["KeepAlive"].Value,
-                outlookConfig.AppSettings.Settings["ObdaDorApiEndpoint"].Value,
-                outlookConfig.AppSettings.Settings["ObdaDorStartLivePitchUrl"].Value,
-                outlookConfig.AppSettings.Settings["UploadFilterString"].Value,
+            return new Settings(addInConfig.AppSettings.Settings["ClientName"].Value,
+               addInConfig.AppSettings.Settings["ApiVersion"].Value,
+               addInConfig.AppSettings.Settings["ClientType"].Value,
+               addInConfig.AppSettings.Settings["DeviceType"].Value,
+                addInConfig.AppSettings.Settings["RequestTimeout"].Value,
+                addInConfig.AppSettings.Settings["KeepAlive"].Value,
+                addInConfig.AppSettings.Settings["ObdaDorApiEndpoint"].Value,
+                addInConfig.AppSettings.Settings["ObdaDorStartLivePitchUrl"].Value,
+                addInConfig.AppSettings.Settings["UploadFilterString"].Value,
                 userSettings,
-                outlookConfig.AppSettings.Settings["ObdaDorNotificationDetailsUrl"].Value,
-                outlookConfig.AppSettings.Settings["ObdaDorNotificationCompanyUrl"].Value, isLogEnabled,
+                addInConfig.AppSettings.Settings["ObdaDorNotificationDetailsUrl"].Value,
+                addInConfig.AppSettings.Settings["ObdaDorNotificationCompanyUrl"].Value, isLogEnabled,
                 logToConsoleOnly, logPath, logLevel);
         }
     }

@@ -193,11 +193,11 @@ namespace ObdaDor.OutlookAddin.ViewModels
                         {
                             var emailTemplatesResult = emailTemplates.Result.Result;
 
-                            foreach (var oCategory in emailTemplatesResult.TemplateCategories)
+                            foreach (var category in emailTemplatesResult.TemplateCategories)
                             {
-                                foreach (var oTemplate in oCategory.CategoryTemplates)
+                                foreach (var template in category.CategoryTemplates)
                                 {
-                                    _emailTemplates.Add(new EmailTemplate(oCategory.CategoryName, oTemplate.OwnerName, oTemplate.VID, oTemplate.Name));
+                                    _emailTemplates.Add(new EmailTemplate(category.CategoryName, template.OwnerName, template.VID, template.Name));
                                 }
                             }
                         });

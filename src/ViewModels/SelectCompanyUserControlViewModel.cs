@@ -63,12 +63,12 @@ namespace ObdaDor.OutlookAddin.ViewModels
             var wrapper = Globals.ThisAddIn.ActiveInspectorWrapper;
             // Reads the selection straight from the task pane's autocomplete box. This assumes the
             // pane is open and holds a SelectCompanyUserControl.
-            var selectedCompany = ((SelectCompanyUserControl)wrapper._selectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SelectedItem;
+            var selectedCompany = ((SelectCompanyUserControl)wrapper.SelectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SelectedItem;
             if (selectedCompany == null)
             {
                 // With no list item chosen, typed text is accepted as a free-form company name
                 // with an empty id and empty info.
-                var companySearchText = ((SelectCompanyUserControl)wrapper._selectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SearchText;
+                var companySearchText = ((SelectCompanyUserControl)wrapper.SelectCompanyTaskPane.Control).selectCompanyUserControl1.companiesAutoCompleteBox.SearchText;
                 if (!string.IsNullOrEmpty(companySearchText))
                 {
                     // Over 100 characters the pane stays open, so the user can shorten the text.
