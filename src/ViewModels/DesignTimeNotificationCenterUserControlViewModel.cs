@@ -13,19 +13,18 @@ namespace ObdaDor.OutlookAddin.ViewModels
         {
             var dataMessages = new List<NotificationViewModel>();
 
-            var unviewedOpenedSentMail = new Notification();
-            unviewedOpenedSentMail.CreatedOn = DateTime.Now;
-            // The constructor copies Viewed from the Notification, so this item shows as viewed
-            // despite its variable name.
-            unviewedOpenedSentMail.Viewed = true;
-            unviewedOpenedSentMail.NotificationType = Notification.Type.OFFLINE_EMAIL_VIEWED;
+            var viewedOpenedSentMail = new Notification();
+            viewedOpenedSentMail.CreatedOn = DateTime.Now;
+            // The constructor copies Viewed from the Notification, so this item shows as viewed.
+            viewedOpenedSentMail.Viewed = true;
+            viewedOpenedSentMail.NotificationType = Notification.Type.OFFLINE_EMAIL_VIEWED;
 
             var unviewedAnonymousPitch = new Notification();
             unviewedAnonymousPitch.CreatedOn = DateTime.Now.AddDays(-2);
             unviewedAnonymousPitch.Viewed = false;
             unviewedAnonymousPitch.NotificationType = Notification.Type.OFFLINE_PITCH_VIEWED;
 
-            var unviewedOpenedSentMailWithControlValues = new NotificationViewModel(unviewedOpenedSentMail)
+            var viewedOpenedSentMailWithControlValues = new NotificationViewModel(viewedOpenedSentMail)
             {
                 DisplayDetails = false,
                 Line1 = "TestLine1",
@@ -34,7 +33,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 Line4 = "107 days ago",
             };
 
-            var viewedOpenedAnonymousPitch = new NotificationViewModel(unviewedAnonymousPitch)
+            var unviewedOpenedAnonymousPitch = new NotificationViewModel(unviewedAnonymousPitch)
             {
                 DisplayDetails = true,
                 Line1 = "TestLine1",
@@ -60,7 +59,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
 
             // EMAIL_MESSAGE_VIEWED falls into the constructor's final branch, which uses Name for
             // Line3; the lines set below replace that text.
-            var notInterestingDataMessages = new NotificationViewModel(new Notification()
+            var notInterestingDataMessage = new NotificationViewModel(new Notification()
             {
                 CreatedOn = DateTime.Now,
                 Viewed = true,
@@ -74,10 +73,10 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 Line4 = "TestLine4",
             };
 
-            dataMessages.Add(unviewedOpenedSentMailWithControlValues);
-            dataMessages.Add(viewedOpenedAnonymousPitch);
+            dataMessages.Add(viewedOpenedSentMailWithControlValues);
+            dataMessages.Add(unviewedOpenedAnonymousPitch);
             dataMessages.Add(unviewedOpenedAnonymousPitchWithControlValues);
-            dataMessages.Add(notInterestingDataMessages);
+            dataMessages.Add(notInterestingDataMessage);
 
             dataMessages.ForEach(x => NotificationsList.Add(x));
         }
