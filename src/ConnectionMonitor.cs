@@ -176,7 +176,6 @@ namespace ObdaDor.OutlookAddin
                     return task.Result;
                 }
                 source.Cancel();
-                source.Dispose();
                 return false;
             }
             catch (Exception ex)

@@ -118,7 +118,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                     // Each change of template starts a new request; a slower answer for an earlier
                     // template is dropped.
                     var template = _selectedEmailTemplate;
-                    var emailTemplateDetailsTask = Globals.ThisAddIn.ObdaDorProxy.GetEmailTemplateDetailsAsync(_selectedEmailTemplate.TemplateId, Layout);
+                    var emailTemplateDetailsTask = Globals.ThisAddIn.ObdaDorProxy.GetEmailTemplateDetailsAsync(template.TemplateId, Layout);
                     emailTemplateDetailsTask.ContinueWith(emailTemplate =>
                     {
                         if (UIErrorHandler.HandledError(emailTemplate))
@@ -156,7 +156,7 @@ namespace ObdaDor.OutlookAddin.ViewModels
                 var template = _selectedEmailTemplate;
                 var layout = Layout;
                 var animate = Animate;
-                var templatePreviewTask = obdaDorProxy.GenerateQuickPreviewAsync(_selectedEmailTemplate.TemplateId, Layout, Animate);
+                var templatePreviewTask = obdaDorProxy.GenerateQuickPreviewAsync(template.TemplateId, layout, animate);
                 templatePreviewTask.ContinueWith(templatePreview =>
                 {
                     if (UIErrorHandler.HandledError(templatePreview))
